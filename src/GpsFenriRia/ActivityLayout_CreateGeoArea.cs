@@ -1,7 +1,6 @@
 using System;
 using Android.Widget;
 using Android.Locations;
-using _M;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Text;

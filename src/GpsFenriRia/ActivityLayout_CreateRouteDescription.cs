@@ -1,6 +1,5 @@
 using System;
 using Android.Widget;
-using _M;
 using GM_PersonalDevice;
 using RensaRel.Serialization;
 using DBreeze.Transactions;

@@ -2,15 +2,11 @@ namespace GpsFenriRia
 {
     using Android.App;
     using Android.Content;
-    using Android.Graphics;
     using Android.OS;
     using Android.Text;
-    using Android.Text.Method;
     using Android.Views;
     using Android.Widget;
     using GM_PersonalDevice.App;
-    using GM_PersonalDevice.Service;
-    using GM_Common;
     using System;
     using System.Linq;
     using System.Text;

@@ -1,6 +1,5 @@
 using System;
 using Android.Widget;
-using _M;
 
 namespace GpsFenriRia
 {

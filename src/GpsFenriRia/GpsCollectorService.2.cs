@@ -6,7 +6,6 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
-using AndroidApplication2;
 using DBreeze;
 using DBreeze.Transactions;
 using GM_PersonalDevice;

@@ -6,12 +6,7 @@ using Android.OS;
 using Android.Content.PM;
 using Android.Locations;
 
-using Net.Daporkat.Bluetooth.Support;
 using System.Net.Http;
-using _M;
-using _MCGl;
-using _MC;
-using Android.Telephony;
 
 
 

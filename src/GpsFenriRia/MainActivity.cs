@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Widget;
 using Android.OS;
-using Android.Provider;
 using System;
 using System.Collections.Generic;
 using Java.Util;
@@ -16,10 +15,8 @@ using WSN;
 using Android.Content;
 using Android.Net;
 using Android.Media;
-using Android.Graphics;
 using Android.Util;
 using WSN.Xamarin.Common;
-using GccObjects.Net.CamerasCluster.GcmB1_YandexTinyCamsCluster;
 using RensaRel.Android.Services;
 using RensaRel;
 using MyApplication = GpsFenriRia.MyApplication;

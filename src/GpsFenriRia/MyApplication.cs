@@ -12,7 +12,6 @@ using GccObjects.Net.CustomersCluster.GM_MobileCustomerCluster;
 using DBreeze;
 using DBreeze.Transactions;
 using WSN.Xamarin.Common;
-using Java.Security;
 using Android.Content.PM;
 using RensaRel.Serialization;
 using Plugin.InAppBilling;
@@ -84,7 +83,7 @@ namespace GpsFenriRia
 
 		public string CSRV()
 		{
-			return "https://server.example:27779";
+			return System.Environment.GetEnvironmentVariable("GCC_SERVER") ?? "https://server.example:27779";
 		}
 
 		public void ActivateLayout(Type layoutType)

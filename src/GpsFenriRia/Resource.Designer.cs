@@ -180,6 +180,9 @@ namespace GpsFenriRia {
 			// aapt resource value: 0x7f010032
 			public const int transparentbackgroundselector = 2130772018;
 			
+			// aapt resource value: 0x7f010033
+			public const int sniper = 2130772019;
+			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -215,7 +218,7 @@ namespace GpsFenriRia {
 			public const int btPrivateRoute = 2130837511;
 			
 			// aapt resource value: 0x7f020008
-			public const int btSave = 2130837512;
+			public const int get_set_llma_save = 2130837512;
 			
 			// aapt resource value: 0x7f020009
 			public const int btSaveGeoArea = 2130837513;
@@ -236,40 +239,40 @@ namespace GpsFenriRia {
 			public const int cbUseWTA = 2130837518;
 			
 			// aapt resource value: 0x7f02000f
-			public const int etCompanyBindingId = 2130837519;
+			public const int etCompanyBindingID = 2130837519;
 			
 			// aapt resource value: 0x7f020010
 			public const int etEmail = 2130837520;
 			
 			// aapt resource value: 0x7f020011
-			public const int etLicensePlate = 2130837521;
+			public const int etCarLicensePlate = 2130837521;
 			
 			// aapt resource value: 0x7f020012
-			public const int etModel = 2130837522;
+			public const int etCarModel = 2130837522;
 			
 			// aapt resource value: 0x7f020013
-			public const int etName = 2130837523;
+			public const int etUserName = 2130837523;
 			
 			// aapt resource value: 0x7f020014
-			public const int etOdometer = 2130837524;
+			public const int etCarInitialOdometrValue = 2130837524;
 			
 			// aapt resource value: 0x7f020015
-			public const int etPassword = 2130837525;
+			public const int etUserPassword1 = 2130837525;
 			
 			// aapt resource value: 0x7f020016
-			public const int etRePassword = 2130837526;
+			public const int etUserPassword2 = 2130837526;
 			
 			// aapt resource value: 0x7f020017
-			public const int etSurname = 2130837527;
+			public const int etUserSurname = 2130837527;
 			
 			// aapt resource value: 0x7f020018
-			public const int et_Ga_Address = 2130837528;
+			public const int etGA_CreateGeoArea_Address = 2130837528;
 			
 			// aapt resource value: 0x7f020019
-			public const int et_Ga_Description = 2130837529;
+			public const int etGA_CreateGeoArea_Description = 2130837529;
 			
 			// aapt resource value: 0x7f02001a
-			public const int et_Ga_Name = 2130837530;
+			public const int etGA_CreateGeoArea_Name = 2130837530;
 			
 			// aapt resource value: 0x7f02001b
 			public const int et_SetDescription_Description = 2130837531;
@@ -311,7 +314,7 @@ namespace GpsFenriRia {
 			public const int rbOffice = 2130837543;
 			
 			// aapt resource value: 0x7f020028
-			public const int rbPrivate = 2130837544;
+			public const int rbGA_CreateGeoArea_PrivatGa = 2130837544;
 			
 			// aapt resource value: 0x7f020029
 			public const int rbUseAccelerometer = 2130837545;
@@ -323,7 +326,7 @@ namespace GpsFenriRia {
 			public const int rbUsePowerPlugEvent = 2130837547;
 			
 			// aapt resource value: 0x7f02002c
-			public const int rbWorking = 2130837548;
+			public const int rbGA_CreateGeoArea_GeschäftlichGa = 2130837548;
 			
 			// aapt resource value: 0x7f02002d
 			public const int scrollView = 2130837549;
@@ -389,10 +392,19 @@ namespace GpsFenriRia {
 			public const int tvProfileGccIp = 2130837569;
 			
 			// aapt resource value: 0x7f020042
-			public const int tvProfileLicensePlate = 2130837570;
+			public const int tvProfileLicensePla = 2130837570;
 			
 			// aapt resource value: 0x7f020043
-			public const int tvVersion = 2130837571;
+			public const int textView_Version = 2130837571;
+			
+			// aapt resource value: 0x7f020044
+			public const int btConnectMain = 2130837572;
+			
+			// aapt resource value: 0x7f020045
+			public const int et_PasswordReset = 2130837573;
+			
+			// aapt resource value: 0x7f020046
+			public const int rbGA_CreateGeoArea_Both = 2130837574;
 			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -405,25 +417,25 @@ namespace GpsFenriRia {
 		public class Layout {
 			
 			// aapt resource value: 0x7f030000
-			public const int layout_CreateGeoArea = 2130903040;
+			public const int ActivityLayout_CreateGeoArea = 2130903040;
 			
 			// aapt resource value: 0x7f030001
-			public const int layout_CreateRouteDescription = 2130903041;
+			public const int ActivityLayout_CreateRouteDescription = 2130903041;
 			
 			// aapt resource value: 0x7f030002
-			public const int Layout_ExistingCustomer = 2130903042;
+			public const int activity_customer_existinguser = 2130903042;
 			
 			// aapt resource value: 0x7f030003
-			public const int Layout_NewCustomer = 2130903043;
+			public const int activity_customer_newuser = 2130903043;
 			
 			// aapt resource value: 0x7f030004
-			public const int Layout_PasswordReset = 2130903044;
+			public const int ActivityLayout_PasswordReset = 2130903044;
 			
 			// aapt resource value: 0x7f030005
 			public const int Layout_Registration = 2130903045;
 			
 			// aapt resource value: 0x7f030006
-			public const int layout_Settings_WorkFlow = 2130903046;
+			public const int ActivityLayout_Settings_WorkFlow = 2130903046;
 			
 			// aapt resource value: 0x7f030007
 			public const int Layout_StartScreen = 2130903047;
@@ -445,16 +457,16 @@ namespace GpsFenriRia {
 		public class Raw {
 			
 			// aapt resource value: 0x7f040000
-			public const int gpsOff = 2130968576;
+			public const int gps_off = 2130968576;
 			
 			// aapt resource value: 0x7f040001
-			public const int gpsOff_1 = 2130968577;
+			public const int gps_off2 = 2130968577;
 			
 			// aapt resource value: 0x7f040002
-			public const int gpsOn = 2130968578;
+			public const int gps_on = 2130968578;
 			
 			// aapt resource value: 0x7f040003
-			public const int gpsOn_1 = 2130968579;
+			public const int gps_on2 = 2130968579;
 			
 			static Raw() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -497,16 +509,16 @@ namespace GpsFenriRia {
 			public const int APP_CREATE_GA_Description = 2131034114;
 			
 			// aapt resource value: 0x7f050001
-			public const int APP_CREATE_GA_DONE = 2131034113;
+			public const int str_SaveCreateGeoArea_Success = 2131034113;
 			
 			// aapt resource value: 0x7f050003
-			public const int APP_CREATE_GA_ERROR_Address_must_be_filled = 2131034115;
+			public const int str_Error_GeoAreaAddressEmpty = 2131034115;
 			
 			// aapt resource value: 0x7f050004
-			public const int APP_CREATE_GA_ERROR_Name_must_be_filled = 2131034116;
+			public const int str_Error_GeoareaNameEmpty = 2131034116;
 			
 			// aapt resource value: 0x7f050005
-			public const int APP_CREATE_GA_FAILED = 2131034117;
+			public const int str_SaveCreateGeoArea_Error = 2131034117;
 			
 			// aapt resource value: 0x7f050006
 			public const int APP_CREATE_GA_Name = 2131034118;
@@ -530,7 +542,7 @@ namespace GpsFenriRia {
 			public const int APP_CREATE_GA_Type_Private = 2131034124;
 			
 			// aapt resource value: 0x7f05000d
-			public const int APP_CREATE_ROUTE_DESCRIPTION_ERROR_EMPTY = 2131034125;
+			public const int str_Error_RouteDescriptionIsEmpty = 2131034125;
 			
 			// aapt resource value: 0x7f05000e
 			public const int APP_CREATE_ROUTE_DESCRIPTION_lbl = 2131034126;
@@ -539,22 +551,22 @@ namespace GpsFenriRia {
 			public const int APP_CREATE_ROUTE_DESCRIPTION_save = 2131034127;
 			
 			// aapt resource value: 0x7f050010
-			public const int APP_CREATE_ROUTE_DESCRIPTION_save_done = 2131034128;
+			public const int str_CreateRouteDescription_Success = 2131034128;
 			
 			// aapt resource value: 0x7f050011
-			public const int APP_CREATE_ROUTE_DESCRIPTION_save_failed = 2131034129;
+			public const int str_CreateRouteDescription_Error = 2131034129;
 			
 			// aapt resource value: 0x7f050012
-			public const int APP_EXISTING_USER_ERROR_LOGIN_WRONG = 2131034130;
+			public const int Exist_Customer_Error_Email = 2131034130;
 			
 			// aapt resource value: 0x7f050013
-			public const int APP_EXISTING_USER_ERROR_PASSWORD_WRONG = 2131034131;
+			public const int Exist_Customer_Error_Wrong_Password = 2131034131;
 			
 			// aapt resource value: 0x7f050014
 			public const int APP_EXISTING_USER_FORGOTTEN_PASSWORD = 2131034132;
 			
 			// aapt resource value: 0x7f050015
-			public const int APP_EXISTING_USER_FORGOTTEN_PASSWORD_EMAIL_SENT = 2131034133;
+			public const int ED_Start_ForgottenPassword_Request_Is_In_Process = 2131034133;
 			
 			// aapt resource value: 0x7f050016
 			public const int APP_EXISTING_USER_FORGOTTEN_PASSWORD_WAIT = 2131034134;
@@ -566,22 +578,22 @@ namespace GpsFenriRia {
 			public const int APP_EXISTING_USER_lblWelcome = 2131034136;
 			
 			// aapt resource value: 0x7f050019
-			public const int APP_GLOBAL_DO_CONNECTING = 2131034137;
+			public const int New_Customer_Registration_Started = 2131034137;
 			
 			// aapt resource value: 0x7f05001a
-			public const int APP_GLOBAL_DO_CONNECTING_EXISTING = 2131034138;
+			public const int Exist_Customer_Registration_Started = 2131034138;
 			
 			// aapt resource value: 0x7f05001b
 			public const int APP_GLOBAL_DO_GPS_NOT_AVAILBALE = 2131034139;
 			
 			// aapt resource value: 0x7f05001c
-			public const int APP_GLOBAL_DO_NETWORK_NOT_AVAILBALE = 2131034140;
+			public const int New_Customer_Not_Exist_Online_Connection = 2131034140;
 			
 			// aapt resource value: 0x7f05001d
 			public const int APP_GLOBAL_DO_NO = 2131034141;
 			
 			// aapt resource value: 0x7f05001e
-			public const int APP_GLOBAL_DO_OK = 2131034142;
+			public const int OK = 2131034142;
 			
 			// aapt resource value: 0x7f05001f
 			public const int APP_GLOBAL_DO_PLEASE_WAIT = 2131034143;
@@ -605,16 +617,16 @@ namespace GpsFenriRia {
 			public const int APP_HEADER1 = 2131034149;
 			
 			// aapt resource value: 0x7f050026
-			public const int APP_HEADER_IS_IN_FREIZEITMODE = 2131034150;
+			public const int freetrip = 2131034150;
 			
 			// aapt resource value: 0x7f050027
-			public const int APP_HEADER_IS_IN_PRIVATE = 2131034151;
+			public const int freizeit_pr_tr = 2131034151;
 			
 			// aapt resource value: 0x7f050028
 			public const int APP_HEADER_IS_PAUSED = 2131034152;
 			
 			// aapt resource value: 0x7f050029
-			public const int APP_HEADER_IS_RUNNING = 2131034153;
+			public const int status = 2131034153;
 			
 			// aapt resource value: 0x7f05002a
 			public const int APP_HEADER_VERSION = 2131034154;
@@ -638,7 +650,7 @@ namespace GpsFenriRia {
 			public const int APP_MAINSCREEN_GPS_searching = 2131034160;
 			
 			// aapt resource value: 0x7f050037
-			public const int APP_MAINSCREEN_lbl_GPS = 2131034167;
+			public const int gps = 2131034167;
 			
 			// aapt resource value: 0x7f050038
 			public const int APP_MAINSCREEN_lbl_GPS_altitude = 2131034168;
@@ -656,7 +668,7 @@ namespace GpsFenriRia {
 			public const int APP_MAINSCREEN_lbl_NETWORK = 2131034172;
 			
 			// aapt resource value: 0x7f050031
-			public const int APP_MAINSCREEN_NETWORK_UNAVAILABLE = 2131034161;
+			public const int nonetwork = 2131034161;
 			
 			// aapt resource value: 0x7f050032
 			public const int APP_MAINSCREEN_PAUSE_LOGGING_OFF = 2131034162;
@@ -683,16 +695,16 @@ namespace GpsFenriRia {
 			public const int app_name = 2131034240;
 			
 			// aapt resource value: 0x7f05003f
-			public const int APP_NEW_USER_ERROR_FIRMA_ID_WRONG = 2131034175;
+			public const int New_Customer_Error_CompanyBindingID_Not_Active = 2131034175;
 			
 			// aapt resource value: 0x7f050040
-			public const int APP_NEW_USER_ERROR_KENNZEICHEN_IS_USED = 2131034176;
+			public const int New_Customer_Error_LicensePlate = 2131034176;
 			
 			// aapt resource value: 0x7f050041
-			public const int APP_NEW_USER_ERROR_LOGIN_EXIST = 2131034177;
+			public const int New_Customer_Error_Email = 2131034177;
 			
 			// aapt resource value: 0x7f050042
-			public const int APP_NEW_USER_ERROR_PROFILE_CREATE_FAILED_DB1 = 2131034178;
+			public const int New_Customer_Error_Write_Profile = 2131034178;
 			
 			// aapt resource value: 0x7f050043
 			public const int APP_NEW_USER_Gender_Man = 2131034179;
@@ -743,28 +755,28 @@ namespace GpsFenriRia {
 			public const int APP_NEW_USER_lblWelcome = 2131034202;
 			
 			// aapt resource value: 0x7f050045
-			public const int APP_NEW_USER_WARNING_CompanyNumber = 2131034181;
+			public const int New_Customer_Wrong_Length_CompanyBindingID = 2131034181;
 			
 			// aapt resource value: 0x7f050046
-			public const int APP_NEW_USER_WARNING_EMAIL_NOT_VALID = 2131034182;
+			public const int New_Customer_Not_Valid_Email = 2131034182;
 			
 			// aapt resource value: 0x7f050047
-			public const int APP_NEW_USER_WARNING_LICENSEPLATE_IS_EMPTY = 2131034183;
+			public const int New_Customer_Not_Valid_License_Plate = 2131034183;
 			
 			// aapt resource value: 0x7f050048
-			public const int APP_NEW_USER_WARNING_NAME_IS_EMPTY = 2131034184;
+			public const int New_Customer_Is_Empty_Name = 2131034184;
 			
 			// aapt resource value: 0x7f050049
-			public const int APP_NEW_USER_WARNING_ODOMETER_WRONG = 2131034185;
+			public const int New_Customer_Not_Valid_Initial_Odometr = 2131034185;
 			
 			// aapt resource value: 0x7f05004a
-			public const int APP_NEW_USER_WARNING_PASSWORD_IS_EMPTY = 2131034186;
+			public const int New_Customer_Not_Valid_Password = 2131034186;
 			
 			// aapt resource value: 0x7f05004b
-			public const int APP_NEW_USER_WARNING_PASSWORD_NOT_CORRESPOND = 2131034187;
+			public const int New_Customer_UnEqual_Passwords = 2131034187;
 			
 			// aapt resource value: 0x7f05004c
-			public const int APP_NEW_USER_WARNING_SURNAME_IS_EMPTY = 2131034188;
+			public const int New_Customer_Is_Empty_Surname = 2131034188;
 			
 			// aapt resource value: 0x7f05005b
 			public const int APP_PASS_RESET_btReset = 2131034203;
@@ -785,25 +797,25 @@ namespace GpsFenriRia {
 			public const int APP_SERVICE_SEND_ERROR_GET_HOST = 2131034208;
 			
 			// aapt resource value: 0x7f050061
-			public const int APP_SERVICE_SEND_ERROR_GET_HOST_CREDENTIALS_WRONG = 2131034209;
+			public const int wusernamepa = 2131034209;
 			
 			// aapt resource value: 0x7f050062
-			public const int APP_SERVICE_SEND_ERROR_SEND_ERROR_NR = 2131034210;
+			public const int sending_error = 2131034210;
 			
 			// aapt resource value: 0x7f050063
-			public const int APP_SERVICE_SEND_NothingToSend = 2131034211;
+			public const int nothingtosend = 2131034211;
 			
 			// aapt resource value: 0x7f050064
-			public const int APP_SERVICE_SEND_Sending_quantity_size = 2131034212;
+			public const int sendingevents = 2131034212;
 			
 			// aapt resource value: 0x7f050065
-			public const int APP_SERVICE_SEND_Sent_quantity_size = 2131034213;
+			public const int sentevents = 2131034213;
 			
 			// aapt resource value: 0x7f050066
 			public const int APP_SERVICE_SEND_Sent_total_quantity_size = 2131034214;
 			
 			// aapt resource value: 0x7f050067
-			public const int APP_SETTINGS_WORKFLOW_BluetoothIsOff = 2131034215;
+			public const int str_SeetingsWorkflow_NoBTfound = 2131034215;
 			
 			// aapt resource value: 0x7f050075
 			public const int APP_SETTINGS_WORKFLOW_btGetLinkToLogBookOnEmail = 2131034229;
@@ -839,16 +851,16 @@ namespace GpsFenriRia {
 			public const int APP_SETTINGS_WORKFLOW_Movement_Recognition_type = 2131034220;
 			
 			// aapt resource value: 0x7f05006d
-			public const int APP_SETTINGS_WORKFLOW_PaymentIsAccepted = 2131034221;
+			public const int StrPaymentAccepted = 2131034221;
 			
 			// aapt resource value: 0x7f05006e
-			public const int APP_SETTINGS_WORKFLOW_PaymentIsNotAccepted = 2131034222;
+			public const int StrPaymentNotAccepted = 2131034222;
 			
 			// aapt resource value: 0x7f05006f
 			public const int APP_SETTINGS_WORKFLOW_ResetProfile_WARNING = 2131034223;
 			
 			// aapt resource value: 0x7f050070
-			public const int APP_SETTINGS_WORKFLOW_Support_Email_Subject = 2131034224;
+			public const int str_ContactForm_Subject = 2131034224;
 			
 			// aapt resource value: 0x7f05007b
 			public const int APP_SETTINGS_WORKFLOW_tvProfile = 2131034235;
@@ -876,6 +888,15 @@ namespace GpsFenriRia {
 			
 			// aapt resource value: 0x7f050088
 			public const int hello_world = 2131034248;
+			
+			// aapt resource value: 0x7f050089
+			public const int Error_ServerError = 2131034249;
+			
+			// aapt resource value: 0x7f05008a
+			public const int str_EditProfile_ContactError1 = 2131034250;
+			
+			// aapt resource value: 0x7f05008b
+			public const int str_Error_WrongPasswordLength = 2131034251;
 			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
