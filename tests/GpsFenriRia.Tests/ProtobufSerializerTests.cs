@@ -1,0 +1,39 @@
+using RensaRel.Serialization;
+using Xunit;
+
+namespace GpsFenriRia.Tests
+{
+    // Job 18: the app's own protobuf helper.
+    public class ProtobufSerializerTests
+    {
+        [Fact]
+        public void CommandByteWithTypedArgumentsRoundTrips()
+        {
+            byte[] message = ProtobufSerializer.ListToByteArray(0xB1, "ab", 300, new byte[] { 9, 8 });
+
+            Assert.True(message.ValidateArgs(0xB1, out string text, out int number, out byte[] raw));
+            Assert.Equal("ab", text);
+            Assert.Equal(300, number);
+            Assert.Equal(new byte[] { 9, 8 }, raw);
+            Assert.Equal((byte)0xB1, message.GetFirstArg());
+
+            // A wrong command byte is refused, and so is a payload where a single byte is wanted.
+            Assert.False(message.ValidateArgs(0xB2, out string _, out int _, out byte[] _));
+            Assert.False(message.ValidateArgs(0xB1, out byte? first));
+            Assert.Equal((byte)0xB1, first);
+            Assert.True(ProtobufSerializer.ListToByteArray(0xB1).ValidateArgs(0xB1, out byte? _));
+        }
+
+        [Fact]
+        public void Base64AndBrokenInput()
+        {
+            string base64 = new List<string> { "x", "y" }.SerializeProtobufBase64();
+            Assert.Equal(new List<string> { "x", "y" }, base64.DeserializeProtobufBase64<List<string>>());
+
+            byte[] broken = { 0xFF, 0xFF, 0xFF };
+            Assert.Null(broken.GetList());
+            Assert.False(broken.ValidateArgs(0xB1));
+            Assert.Null(broken.GetFirstArg());
+        }
+    }
+}
