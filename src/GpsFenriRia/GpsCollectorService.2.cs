@@ -122,7 +122,7 @@ namespace GpsFenriRia
                 using (Transaction tran = _M.Main.SERVICE.DBengineConfiguration.GetTransaction())
                 {
                     tran.SynchronizeTables("u", "c");
-                    byte[] res = ProtobufSerializer.SerializeProtobuf<UserProfile>(UserProfile);
+                    byte[] res = ProtobufSerializer.SerializeProtobuf(UserProfile);
                     tran.Insert<uint, byte[]>("u", UserProfile.ProfileId, res);
 
                     // if it's default profile - save it separately
@@ -230,7 +230,7 @@ namespace GpsFenriRia
                     lock (lock_currentLocation)
                     {
                         if (IndependentLocation != null)
-                            vs.CurrentLocation = ProtobufSerializer.DeserializeProtobuf<PositionEvent>(ProtobufSerializer.SerializeProtobuf<PositionEvent>(IndependentLocation));
+                            vs.CurrentLocation = ProtobufSerializer.DeserializeProtobuf<PositionEvent>(ProtobufSerializer.SerializeProtobuf(IndependentLocation));
                     }
                     vs.SendStatistic = SendStatistic;
                     vs.MotionVolume = MotionDetector.MaxVolume;
@@ -1667,7 +1667,7 @@ namespace GpsFenriRia
                             break;
                     }
 
-                    tran.Insert<DateTime, byte[]>("p" + UserProfile.ProfileId, pe.udt, ProtobufSerializer.SerializeProtobuf<PositionEvent>(pe));
+                    tran.Insert<DateTime, byte[]>("p" + UserProfile.ProfileId, pe.udt, ProtobufSerializer.SerializeProtobuf(pe));
                     added++;
                     tran.Commit();
                 }
