@@ -9,16 +9,18 @@ namespace GpsFenriRia.Tests
         [Fact]
         public void CommandByteWithTypedArgumentsRoundTrips()
         {
-            byte[] message = ProtobufSerializer.ListToByteArray(0xB1, "ab", 300, new byte[] { 9, 8 });
+            byte[] message = ProtobufSerializer.ListToByteArray(0xB1, "ab", 300, 5L);
 
-            Assert.True(message.ValidateArgs(0xB1, out string text, out int number, out byte[] raw));
+            Assert.True(message.ValidateArgs(0xB1, out string text, out int number, out long big));
             Assert.Equal("ab", text);
             Assert.Equal(300, number);
-            Assert.Equal(new byte[] { 9, 8 }, raw);
+            Assert.Equal(5L, big);
             Assert.Equal((byte)0xB1, message.GetFirstArg());
+            // A byte[] goes in unchanged, so the receiver reads it as the raw element.
+            Assert.Equal(new byte[] { 9, 8 }, ProtobufSerializer.ListToByteArray(0xB1, new byte[] { 9, 8 }).GetList()[1]);
 
             // A wrong command byte is refused, and so is a payload where a single byte is wanted.
-            Assert.False(message.ValidateArgs(0xB2, out string _, out int _, out byte[] _));
+            Assert.False(message.ValidateArgs(0xB2, out string _, out int _, out long _));
             Assert.False(message.ValidateArgs(0xB1, out byte? first));
             Assert.Equal((byte)0xB1, first);
             Assert.True(ProtobufSerializer.ListToByteArray(0xB1).ValidateArgs(0xB1, out byte? _));
