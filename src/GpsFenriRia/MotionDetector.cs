@@ -142,9 +142,6 @@ namespace GpsFenriRia
             iterCnt++;
 			MovementInCurrentSecond = false;
 			DateTime currentMmt = DateTime.Now;
-			// dX, dY, dZ and iterCnt are not reset when a second closes, so each value is an
-			// average over the whole run. For example, 30 samples summing to 1.5 give an average
-			// of 0.05.
 			if ((currentMmt.Subtract(lastMeasuredSecond).TotalMilliseconds) > 1000)
 			{
 				
@@ -153,6 +150,11 @@ namespace GpsFenriRia
 				vX = (dX / iterCnt);
 				vY = (dY / iterCnt);
 				vZ = (dZ / iterCnt);
+
+                iterCnt = 0;
+                dX = 0.0f;
+                dY = 0.0f;
+                dZ = 0.0f;
 
                 if (vX >= VolumeOfTheGraph)
                 {
