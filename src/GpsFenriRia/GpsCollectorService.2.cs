@@ -1578,10 +1578,9 @@ namespace GpsFenriRia
         public bool SaveEvent(string eventType, byte[] evt)
         {
 
-            // Uses the shared latest-fix object, so the timestamp and event fields set here also
-            // stay on IndependentLocation. An empty eventType keeps the event fields of the
-            // previous call.
-            PositionEvent pe = IndependentLocation;
+            // A copy of the latest fix, so the timestamp and event fields set here don't stay on
+            // IndependentLocation (a later GPS start saves that one again).
+            PositionEvent pe = IndependentLocation == null ? null : ProtobufSerializer.DeserializeProtobuf<PositionEvent>(ProtobufSerializer.SerializeProtobuf(IndependentLocation));
 
             if (pe == null)
                 return false;
