@@ -1628,11 +1628,11 @@ namespace GpsFenriRia
                 lock (lock_lastInsertedEventTime)
                 {
                     // Two saves in the same tick would share a DateTime key and the second Insert
-                    // would overwrite the first. Shifting by 1 ms keeps both rows, e.g.
-                    // 12:00:00.000 twice becomes 12:00:00.000 and 12:00:00.001. This only guards
-                    // against equality with the previous key, not against an earlier timestamp.
-                    if (lastInsertedPositionEventTime == pe.udt)
-                        pe.udt = pe.udt.AddMilliseconds(1);
+                    // would overwrite the first; an earlier timestamp would land behind the upload
+                    // cursor. Shifting to 1 ms past the previous key keeps both rows, e.g.
+                    // 12:00:00.000 twice becomes 12:00:00.000 and 12:00:00.001.
+                    if (lastInsertedPositionEventTime >= pe.udt)
+                        pe.udt = lastInsertedPositionEventTime.AddMilliseconds(1);
 
                     // SendPositionEvents compares this value with lastSentPositionEventDate to
                     // decide whether anything is pending. It must be set under the same lock that
