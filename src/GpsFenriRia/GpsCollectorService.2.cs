@@ -1741,12 +1741,13 @@ namespace GpsFenriRia
 
                         if (currentLocation.Bearing != null && pe.Bearing != null)
                         {
-                            // Folds each bearing to 0..180 before taking the difference, so 350°
-                            // and 10° both become 10 and count as 0° apart.
-                            float bear1 = currentLocation.Bearing > 180 ? (360 - (float)currentLocation.Bearing) : (float)currentLocation.Bearing;
-                            float bear2 = pe.Bearing > 180 ? (360 - (float)pe.Bearing) : (float)pe.Bearing;
+                            // The smaller angle between both bearings, so 350° and 10° are 20°
+                            // apart and 90° and 270° are 180° apart.
+                            float bear1 = (float)currentLocation.Bearing;
+                            float bear2 = (float)pe.Bearing;
 
                             deg = System.Convert.ToInt32(Math.Abs(bear2 - bear1));
+                            if (deg > 180) deg = 360 - deg;
 
                             if (deg <= UserProfile.LogBearing)
                             {
