@@ -149,6 +149,13 @@ namespace StandIn.Device
 
         internal void Kill()
         {
+            // The process's location listeners die with it, so the GPS goes off as on Android.
+            lock (locationListeners)
+                if (locationListeners.Count > 0)
+                {
+                    locationListeners.Clear();
+                    Print("GPS: off");
+                }
             Print("EXIT");
             End(0);
         }
