@@ -1578,10 +1578,9 @@ namespace GpsFenriRia
         public bool SaveEvent(string eventType, byte[] evt)
         {
 
-            // Uses the shared latest-fix object, so the timestamp and event fields set here also
-            // stay on IndependentLocation. An empty eventType keeps the event fields of the
-            // previous call.
-            PositionEvent pe = IndependentLocation;
+            // A copy of the latest fix, so the timestamp and event fields set here don't stay on
+            // IndependentLocation (a later GPS start saves that one again).
+            PositionEvent pe = IndependentLocation == null ? null : ProtobufSerializer.DeserializeProtobuf<PositionEvent>(ProtobufSerializer.SerializeProtobuf(IndependentLocation));
 
             if (pe == null)
                 return false;
@@ -1629,11 +1628,11 @@ namespace GpsFenriRia
                 lock (lock_lastInsertedEventTime)
                 {
                     // Two saves in the same tick would share a DateTime key and the second Insert
-                    // would overwrite the first. Shifting by 1 ms keeps both rows, e.g.
-                    // 12:00:00.000 twice becomes 12:00:00.000 and 12:00:00.001. This only guards
-                    // against equality with the previous key, not against an earlier timestamp.
-                    if (lastInsertedPositionEventTime == pe.udt)
-                        pe.udt = pe.udt.AddMilliseconds(1);
+                    // would overwrite the first; an earlier timestamp would land behind the upload
+                    // cursor. Shifting to 1 ms past the previous key keeps both rows, e.g.
+                    // 12:00:00.000 twice becomes 12:00:00.000 and 12:00:00.001.
+                    if (lastInsertedPositionEventTime >= pe.udt)
+                        pe.udt = lastInsertedPositionEventTime.AddMilliseconds(1);
 
                     // SendPositionEvents compares this value with lastSentPositionEventDate to
                     // decide whether anything is pending. It must be set under the same lock that
@@ -1742,12 +1741,13 @@ namespace GpsFenriRia
 
                         if (currentLocation.Bearing != null && pe.Bearing != null)
                         {
-                            // Folds each bearing to 0..180 before taking the difference, so 350°
-                            // and 10° both become 10 and count as 0° apart.
-                            float bear1 = currentLocation.Bearing > 180 ? (360 - (float)currentLocation.Bearing) : (float)currentLocation.Bearing;
-                            float bear2 = pe.Bearing > 180 ? (360 - (float)pe.Bearing) : (float)pe.Bearing;
+                            // The smaller angle between both bearings, so 350° and 10° are 20°
+                            // apart and 90° and 270° are 180° apart.
+                            float bear1 = (float)currentLocation.Bearing;
+                            float bear2 = (float)pe.Bearing;
 
                             deg = System.Convert.ToInt32(Math.Abs(bear2 - bear1));
+                            if (deg > 180) deg = 360 - deg;
 
                             if (deg <= UserProfile.LogBearing)
                             {
