@@ -96,6 +96,10 @@ namespace GpsFenriRia
             btSubscribeLogBook.Click += btSubscribeLogBook_Click;
             btHelp = _M.Main.Activity.FindViewById<TextView>(Resource.Id.btHelp);
             btHelp.Click += btHelp_Click;
+            btResetPassword = _M.Main.Activity.FindViewById<TextView>(Resource.Id.btResetPassword);
+            btResetPassword.Click += btResetPassword_Click;
+            btRemoveCurrentProfile = _M.Main.Activity.FindViewById<TextView>(Resource.Id.btRemoveCurrentProfile);
+            btRemoveCurrentProfile.Click += btRemoveCurrentProfile_Click;
 
             tvProfileEmail = _M.Main.Activity.FindViewById<TextView>(Resource.Id.tvProfileEmail);
             tvProfileLicensePlate = _M.Main.Activity.FindViewById<TextView>(Resource.Id.tvProfileLicensePla);
@@ -108,6 +112,29 @@ namespace GpsFenriRia
             // reason as the radio buttons.
             LoadInitialValues();
             cbUseWTA.CheckedChange += CbUseWTA_CheckedChange;
+
+            _ = GetActualProductSubscription();
+        }
+
+        private void btResetPassword_Click(object sender, EventArgs e)
+        {
+            _M.Main.ActivateLayout(typeof(ActivityLayout_PasswordReset));
+        }
+
+        /// <summary>
+        /// Removes the profile after the warning is confirmed and shows the registration choice.
+        /// </summary>
+        private void btRemoveCurrentProfile_Click(object sender, EventArgs e)
+        {
+            new global::Android.App.AlertDialog.Builder(_M.Main.Activity)
+                .SetMessage(_M.Main.GetRString(Resource.String.APP_SETTINGS_WORKFLOW_ResetProfile_WARNING))
+                .SetPositiveButton(_M.Main.GetRString(Resource.String.OK), delegate
+                {
+                    _M.Main.SERVICE.RemoveCurrentProfile();
+                    _M.Main.ActivateLayout(typeof(ActivityLayout_CustomerRegistration));
+                })
+                .SetNegativeButton(_M.Main.GetRString(Resource.String.APP_GLOBAL_DO_NO), delegate { return; })
+                .Show();
         }
 
         private void IvBack_Click(object sender, EventArgs e)

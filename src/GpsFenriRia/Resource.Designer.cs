@@ -406,6 +406,12 @@ namespace GpsFenriRia {
 			// aapt resource value: 0x7f020046
 			public const int rbGA_CreateGeoArea_Both = 2130837574;
 			
+			// aapt resource value: 0x7f02010b
+			public const int btResetPassword = 2130837771;
+			
+			// aapt resource value: 0x7f02010c
+			public const int btRemoveCurrentProfile = 2130837772;
+			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
