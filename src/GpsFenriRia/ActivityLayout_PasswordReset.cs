@@ -47,7 +47,7 @@ namespace GpsFenriRia
                 // workflow either way.
                 if (_M.Main.SERVICE.UserProfile != null)
                 {
-                    _M.Main.SERVICE.SetNewPasswordForTheProfile(_M.Main.UserRegistration.Password);
+                    _M.Main.SERVICE.SetNewPasswordForTheProfile(_M.Main.Activity.FindViewById<EditText>(Resource.Id.et_PasswordReset).Text);
                 }
          
                 _M.Main.ActivateLayout(typeof(ActivityLayout_WorkFlow));
