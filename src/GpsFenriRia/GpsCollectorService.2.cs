@@ -371,15 +371,16 @@ namespace GpsFenriRia
 
                 uint profileId = UserProfile.ProfileId;
 
-                ChangeProfile(null);
-
                 using (Transaction tr = this.DBengineConfiguration.GetTransaction())
                 {
+                    tr.SynchronizeTables("u", "c");
                     tr.RemoveKey<string>("c", "DefaultUserProfile");
                     tr.RemoveKey<string>("c", "LastSentPositionDate" + profileId);
                     tr.RemoveKey<uint>("u", profileId);
                     tr.Commit();
                 }
+
+                ChangeProfile(null);
 
                 DBengine.Scheme.DeleteTable("p" + profileId);
             }
