@@ -352,6 +352,7 @@ namespace GpsFenriRia
             // Key is the device name and value its MAC. ListViewPosition equals the row index, so
             // clicks and restored checks map back to the device.
             var x = _M.Main.SERVICE.GetBluetoothDevices();
+            BTs.Clear();
             List<string> BTsStr = new List<string>();
             int ListViewPosition = 0;
             foreach (KeyValuePair<string, string>  kvp in x)
