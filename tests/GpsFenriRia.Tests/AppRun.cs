@@ -136,6 +136,21 @@ namespace GpsFenriRia.Tests
             WaitFor("^> " + Regex.Escape(command) + "$", seconds);
         }
 
+        /// <summary>Registers a new customer (password "secret") through the form and waits until its profile is loaded.</summary>
+        public void RegisterNewCustomer(string email = "max@example.com", string plate = "B-XY 123", string company = null)
+        {
+            Do("grant");
+            Do("tap btNewCustomer");
+            foreach (string field in new[] { "etUserName Max", "etUserSurname Muster", "etEmail " + email,
+                "etUserPassword1 secret", "etUserPassword2 secret", "etCarLicensePlate " + plate })
+                Do("type " + field);
+            if (company != null)
+                Do("type etCompanyBindingID " + company);
+            Do("tap btCreateUser");
+            WaitFor("^GPS: on$");
+            Do("wait 1");
+        }
+
         /// <summary>The lines that 'show' prints.</summary>
         public string Show()
         {

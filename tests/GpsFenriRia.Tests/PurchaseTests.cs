@@ -29,7 +29,7 @@ namespace GpsFenriRia.Tests
             using (var device = Device.Start(server))
             {
                 data = device.Data;
-                SettingsTests.Register(device, "buy@example.com");
+                device.RegisterNewCustomer("buy@example.com");
                 device.Do("tap btSettings");
                 device.Do("tap btSubscribeLogBook");
                 device.WaitFor("^TOAST: Payment not accepted\\.$");

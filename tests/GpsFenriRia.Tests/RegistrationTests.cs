@@ -15,13 +15,8 @@ namespace GpsFenriRia.Tests
         static void Register(Server server, string email, string plate)
         {
             using var device = Device.Start(server);
-            device.Do("grant");
-            device.Do("tap btNewCustomer");
-            foreach (var (id, text) in NewForm(email, plate))
-                device.Do($"type {id} {text}");
-            device.Do("tap btCreateUser");
+            device.RegisterNewCustomer(email, plate);
             server.WaitFor($"^registration New login={Regex.Escape(email)} .*-> OK");
-            device.WaitFor("^DIALOG: ");
         }
 
         static (string, string)[] NewForm(string email, string plate) => new[]

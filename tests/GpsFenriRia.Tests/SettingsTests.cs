@@ -10,24 +10,6 @@ namespace GpsFenriRia.Tests
     // start command does.
     public class SettingsTests
     {
-        /// <summary>Registers a new customer (password "secret") and waits until its profile is loaded.</summary>
-        internal static void Register(Device device, string email, string company = null)
-        {
-            device.Do("grant");
-            device.Do("tap btNewCustomer");
-            device.Do("type etUserName Max");
-            device.Do("type etUserSurname Muster");
-            if (company != null)
-                device.Do("type etCompanyBindingID " + company);
-            device.Do("type etEmail " + email);
-            device.Do("type etUserPassword1 secret");
-            device.Do("type etUserPassword2 secret");
-            device.Do("type etCarLicensePlate B-XY 123");
-            device.Do("tap btCreateUser");
-            device.WaitFor("^GPS: on$");
-            device.Do("wait 1");
-        }
-
         [Fact]
         public void SettingsShowProfileAndKeepChoicesOverRestart()
         {
@@ -36,7 +18,7 @@ namespace GpsFenriRia.Tests
             using (var device = Device.Start(server))
             {
                 data = device.Data;
-                Register(device, "set@example.com", "ABCD1234EFGH");
+                device.RegisterNewCustomer("set@example.com", company: "ABCD1234EFGH");
                 device.Do("pair 00:11:22:33:44:55 Headset");
                 device.Do("tap btSettings");
                 string screen = device.Show();
@@ -88,7 +70,7 @@ namespace GpsFenriRia.Tests
         {
             using var server = Server.Start();
             using var device = Device.Start(server);
-            Register(device, "reset@example.com");
+            device.RegisterNewCustomer("reset@example.com");
             device.Do("gps 52.5 13.4 10 0");
             server.WaitFor("^gccloggerpositions login=reset@example.com rows=1: .* -> OK$", 25);
 
@@ -132,7 +114,7 @@ namespace GpsFenriRia.Tests
             using (var device = Device.Start(server))
             {
                 data = device.Data;
-                Register(device, "remove@example.com");
+                device.RegisterNewCustomer("remove@example.com");
                 device.Do("gps 52.5 13.4 10 0");
                 device.Do("tap btSettings");
                 device.Do("tap btRemoveCurrentProfile");

@@ -23,12 +23,7 @@ namespace GpsFenriRia.Tests
             using var server = Server.Start();
             using var device = Device.Start(server);
             device.WaitFor("^PERMISSIONS: ");
-            device.Do("grant");
-            device.Do("tap btNewCustomer");
-            foreach (var f in new[] { "etUserName Max", "etUserSurname Muster", "etEmail max@example.com", "etUserPassword1 secret", "etUserPassword2 secret", "etCarLicensePlate B-XY 123" })
-                device.Do("type " + f);
-            device.Do("tap btCreateUser");
-            device.WaitFor("^GPS: on$");
+            device.RegisterNewCustomer();
             device.Do("pair AA:BB:CC:DD:EE:01 Headset");
 
             // Power plug: plugged in, the alarm starts GPS; pulled, the 10 s check stops it.

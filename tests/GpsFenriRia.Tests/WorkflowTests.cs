@@ -13,13 +13,7 @@ namespace GpsFenriRia.Tests
         static Device Registered(Server server, string data = null)
         {
             var device = Device.Start(server, data);
-            device.Do("grant");
-            device.Do("tap btNewCustomer");
-            foreach (string c in new[] { "etUserName Max", "etUserSurname Muster", "etEmail max@example.com",
-                "etUserPassword1 secret", "etUserPassword2 secret", "etCarLicensePlate B-XY 123" })
-                device.Do("type " + c);
-            device.Do("tap btCreateUser");
-            device.WaitFor("^GPS: on$");
+            device.RegisterNewCustomer();
             Assert.Contains("SCREEN Layout_WorkFlow", device.Show());
             return device;
         }
