@@ -15,6 +15,9 @@ namespace GpsFenriRia.Tests
             Assert.Equal("ab", text);
             Assert.Equal(300, number);
             Assert.Equal(5L, big);
+            // A small int after the command byte is read back as an int too.
+            Assert.True(ProtobufSerializer.ListToByteArray(0xB1, 7).ValidateArgs(0xB1, out int seven));
+            Assert.Equal(7, seven);
             Assert.Equal((byte)0xB1, message.GetFirstArg());
             // A byte[] goes in unchanged, so the receiver reads it as the raw element.
             Assert.Equal(new byte[] { 9, 8 }, ProtobufSerializer.ListToByteArray(0xB1, new byte[] { 9, 8 }).GetList()[1]);
@@ -36,6 +39,13 @@ namespace GpsFenriRia.Tests
             Assert.Null(broken.GetList());
             Assert.False(broken.ValidateArgs(0xB1));
             Assert.Null(broken.GetFirstArg());
+
+            // Messages that parse to no element, or to an empty first one, are refused.
+            foreach (byte[] empty in new[] { new byte[] { 0x10, 0x01 }, new byte[] { 0x0A, 0x00 } })
+            {
+                Assert.False(empty.ValidateArgs(0xB1));
+                Assert.False(empty.ValidateArgs(0xB1, out int _));
+            }
         }
     }
 }

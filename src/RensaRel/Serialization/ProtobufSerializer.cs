@@ -112,31 +112,32 @@ namespace RensaRel.Serialization {
         }
         public static List<byte[]> ListToByteArrayList(params object[] objs)
         {
-            return objs.Select(x =>
+            return objs.Select((x, i) =>
             {
-                // Each value is packed in the first matching rule. A byte[] goes in unchanged. A
-                // byte becomes a one-byte array. An int from 0 to 255 becomes a one-byte array
-                // holding that raw value. Anything else, including an int outside 0..255, goes
-                // through SerializeProtobuf. For example, ListToByteArrayList(0xB1, 7, 300, "ab")
-                // gives four elements: {0xB1}, {0x07}, the protobuf bytes of 300 and the protobuf
-                // bytes of "ab". This is why a plain int command code such as 0xB1 lands as one
-                // raw byte and can be compared with list[0][0] on the receiving side. A null entry
-                // in objs matches no type test and reaches SerializeProtobuf.
-                return x is byte[] ? x as byte[] : x is byte ? new byte[] { (byte)x } : x is int && (int)x <= byte.MaxValue && (int)x >= 0 ? new byte[] { (byte)(int)x } : x.SerializeProtobuf();
+                // Each value is packed in the first matching rule. A byte[] goes in unchanged. As
+                // the first element (the command code), a byte or an int from 0 to 255 becomes a
+                // one-byte array holding that raw value. Anything else, including every later int
+                // or byte, goes through SerializeProtobuf, so ValidateArgs<T> reads it back. For
+                // example, ListToByteArrayList(0xB1, 7, 300, "ab") gives four elements: {0xB1} and
+                // the protobuf bytes of 7, 300 and "ab". This is why a plain int command code such
+                // as 0xB1 lands as one raw byte and can be compared with list[0][0] on the
+                // receiving side. A null entry in objs matches no type test and reaches
+                // SerializeProtobuf.
+                return x is byte[] ? x as byte[] : i == 0 && x is byte ? new byte[] { (byte)x } : i == 0 && x is int && (int)x <= byte.MaxValue && (int)x >= 0 ? new byte[] { (byte)(int)x } : x.SerializeProtobuf();
             }).ToList();
         }
         public static bool ValidateArgs(this byte[] args, byte bTargetValue) {
             // This passes when the message has at least one element and its first byte equals
-            // bTargetValue. Any further elements are allowed and ignored. The first element must
-            // hold at least one byte, because the check indexes [0][0].
-            return args != null && args.TryDeserializeProtobuf<List<byte[]>>(out var list) && list.Count >= 1 && list[0][0] == bTargetValue;
+            // bTargetValue. Any further elements are allowed and ignored. An empty first element
+            // gives false.
+            return args != null && args.TryDeserializeProtobuf<List<byte[]>>(out var list) && list.Count >= 1 && list[0].Length > 0 && list[0][0] == bTargetValue;
         }
         public static bool ValidateArgs(this byte[] args, byte bTargetValue, out byte? firstByte)
         {
             firstByte = null;
-            // A null message, one that does not parse, or an empty list gives false and leaves
-            // firstByte null.
-            if (args == null || !args.TryDeserializeProtobuf<List<byte[]>>(out var list) || list.Count == 0)
+            // A null message, one that does not parse, an empty list or an empty first element
+            // gives false and leaves firstByte null.
+            if (args == null || !args.TryDeserializeProtobuf<List<byte[]>>(out var list) || list.Count == 0 || list[0].Length == 0)
                 return false;
             // firstByte is reported even when the result is false, so a caller can see which
             // command arrived when it was not the expected one.
@@ -152,14 +153,15 @@ namespace RensaRel.Serialization {
             list = new List<byte[]>();
             // The conditions are checked in order and stop at the first false one. Null or
             // zero-length input never reaches protobuf-net. list[0][0] is read only after a parse
-            // succeeds, so the parsed list must have at least one element whose first byte exists.
-            return args != null && args.Length > 0 && args.TryDeserializeProtobuf<List<byte[]>>(out list) && list[0][0] == bTargetValue;
+            // succeeds into a list whose first element holds a byte; otherwise the result is false.
+            return args != null && args.Length > 0 && args.TryDeserializeProtobuf<List<byte[]>>(out list) && list.Count > 0 && list[0].Length > 0 && list[0][0] == bTargetValue;
         }
         public static byte? GetFirstArg(this byte[] args)
         {
-            // Gives null for null input, empty input or bytes that do not parse. Otherwise it
-            // gives the first byte of the first element, with no comparison to any expected value.
-            return args == null || args.Length == 0 || !args.TryDeserializeProtobuf(out List<byte[]> list) ? null : (byte?)list[0][0];
+            // Gives null for null input, empty input, bytes that do not parse or no first byte.
+            // Otherwise it gives the first byte of the first element, with no comparison to any
+            // expected value.
+            return args == null || args.Length == 0 || !args.TryDeserializeProtobuf(out List<byte[]> list) || list.Count == 0 || list[0].Length == 0 ? null : (byte?)list[0][0];
         }
         public static bool ValidateArgList(this byte[] args, out List<byte[]> list)
         {
@@ -185,8 +187,7 @@ namespace RensaRel.Serialization {
             // missing, its item keeps its default and the result is still true. So an older sender
             // that sends fewer values still passes, and the caller cannot tell a missing value
             // from a sent default. Each present element must be a protobuf value of the matching
-            // type. A one-byte element packed as a raw byte by ListToByteArrayList is read through
-            // protobuf here, not as a raw byte.
+            // type, as ListToByteArrayList packs every element after the command code.
             return args.ValidateFirstArg(bTargetValue, out List<byte[]> list) && (list.Count < 2 || list[1].TryDeserializeProtobuf<T1>(out item1));
         }
         public static bool ValidateArgs<T1, T2>(this byte[] args, byte bTargetValue, out T1 item1, out T2 item2)
