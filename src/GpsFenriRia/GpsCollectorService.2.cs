@@ -885,7 +885,7 @@ namespace GpsFenriRia
                 }
 
                 IsStarted = false;
-                
+                IsInited = false;
             }
             catch (Exception ex)
             {
@@ -1096,7 +1096,8 @@ namespace GpsFenriRia
             }
             catch (Exception ex)
             {
-
+                // Every path releases the lock as its last step, so a throw comes before it.
+                GpsAlarmService.wl.Release();
             }
         }
 
@@ -1256,7 +1257,7 @@ namespace GpsFenriRia
         
         public bool IsOnline()
         {
-            NetworkInfo networkInfo = _connectivitymanager.ActiveNetworkInfo;
+            NetworkInfo networkInfo = _connectivitymanager?.ActiveNetworkInfo;
             if ((networkInfo != null) && networkInfo.IsConnected)
             {
                 return true;
@@ -1270,10 +1271,12 @@ namespace GpsFenriRia
         /// <summary>
         /// Called from the 10-second timer and from ChangeProfile. The inSend flag makes
         /// overlapping calls return at once, so at most one upload runs at a time. Every return
-        /// path after the flag is set must clear it again.
+        /// path after the flag is set must clear it again, unless the profile changed meanwhile:
+        /// ChangeProfile cleared it then for the new profile's upload.
         /// </summary>
         private async Task SendEventsToServer()
         {
+            UserProfile profile = UserProfile;
             try
             {
                 if (UserProfile == null)
@@ -1319,13 +1322,15 @@ namespace GpsFenriRia
                 Log.Debug("GpsCollectorService.SendEventsToServer", "Error: " + ex.ToString());
             }
 
-            lock (lock_inSend)
-                inSend = false;
+            if (profile == UserProfile)
+                lock (lock_inSend)
+                    inSend = false;
         }
 
         // returns false - if it has server error
         private async Task<bool> SendPositionEvents()
         {
+            UserProfile profile = UserProfile;
             lock (lock_lastInsertedEventTime)
             {
                 // Both values are DateTime keys of the "p" table, so "sent >= inserted" means
@@ -1434,6 +1439,10 @@ namespace GpsFenriRia
                 string res = await resp.Content.ReadAsStringAsync();
                 resp.Dispose();
 
+                // After a profile change during the send the cursor belongs to the new profile.
+                if (profile != UserProfile)
+                    return false;
+
                 // The cursor is persisted only after the server answers exactly "OK". Any other
                 // answer leaves it unchanged, so the same batch is sent again on the next tick.
                 if (res == "OK")
@@ -1471,6 +1480,7 @@ namespace GpsFenriRia
         /// </summary>
         private async Task<bool> SendWTAEvents()
         {
+            UserProfile profile = UserProfile;
             List<byte[]> pEvents = new List<byte[]>();
             DateTime lastDt = DateTime.MinValue;
             byte[] cEvent = null;
@@ -1513,6 +1523,8 @@ namespace GpsFenriRia
             string res = await resp.Content.ReadAsStringAsync();
             resp.Dispose();
       
+            if (profile != UserProfile)
+                return false;
 
             if (res == "OK")
             {

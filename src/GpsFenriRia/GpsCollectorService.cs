@@ -41,7 +41,10 @@ namespace GpsFenriRia {
                     wl = pm.NewWakeLock(WakeLockFlags.Partial, "");
                 }
                 // The partial wake lock keeps the CPU running after OnReceive returns so the
-                // motion check can finish; it is never released here.
+                // motion check can finish; it is never released here. Without a service in this
+                // process (e.g. after a restart) there is nothing to check and no lock is taken.
+                if (Service == null)
+                    return;
                 wl.Acquire();
                 Service.RaiseMotionCheckAlarm();
             }

@@ -93,8 +93,8 @@ namespace GpsFenriRia
 
 		void DetectMotion(float x1,float y1,float z1)
 		{
-			// The first sample after a restart only sets the baseline values; no delta is computed
-			// from stale previous readings.
+			// The first sample after a restart only sets the baseline values and starts the first
+			// second; no delta is computed from stale previous readings.
 			if (newMax)
 			{
 
@@ -108,6 +108,7 @@ namespace GpsFenriRia
                 dX = 0.0f;
                 dY = 0.0f;
                 dZ = 0.0f;
+				lastMeasuredSecond = DateTime.Now;
 				prevX = x1;
 				prevY = y1;
 				prevZ = z1;

@@ -122,6 +122,54 @@ namespace GpsFenriRia.Tests
         }
 
         [Fact]
+        public void UploadAnsweredAfterAProfileChangeLeavesTheNewProfileAlone()
+        {
+            // A server that signs in at once and answers "OK" to the rows once released.
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port;
+            port.Stop();
+            using var http = new System.Net.HttpListener();
+            http.Prefixes.Add(url + "/");
+            http.Start();
+            var release = new TaskCompletionSource();
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var c = await http.GetContextAsync();
+                    if (!c.Request.Url.AbsolutePath.EndsWith("/authorise"))
+                        await release.Task;
+                    c.Response.Close(System.Text.Encoding.UTF8.GetBytes(c.Request.Url.AbsolutePath.EndsWith("/authorise") ? "token" : "OK"), false);
+                }
+            });
+            string home = Environment.GetEnvironmentVariable("HOME"), docs = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
+            var phone = new StandIn.Device.AndroidDevice(typeof(GpsCollectorService).Assembly, Path.Combine(folder, "phone"), new StringWriter());
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", docs);
+            using var configuration = new DBreezeEngine(Path.Combine(folder, "c"));
+            service.DBengineConfiguration = configuration;
+            Set("_connectivitymanager", Activator.CreateInstance(typeof(Android.Net.ConnectivityManager), true));
+            Set("ywc", new YadroHttpClient(url, "max@example.com", "secret"));
+            Call("SaveLocationDB", new PositionEvent { Lat = 52.5, Lon = 13.4, udt = DateTime.UtcNow });
+
+            // The first profile's upload waits for its answer while the second profile's begins.
+            var upload = Task.Run(() => (Task)Call("SendEventsToServer"));
+            for (int i = 0; i < 100 && Get<string>("SendStatistic")?.Contains("sending") != true; i++)
+                Thread.Sleep(50);
+            service.UserProfile = new UserProfile { ProfileId = 2 };
+            Set("inSend", true);
+            release.SetResult();
+            upload.Wait();
+            phone.Execute("quit");
+
+            Assert.True(Get<bool>("inSend"));
+            Assert.Equal(DateTime.MinValue, Get<DateTime>("lastSentPositionEventDate"));
+            using var tran = configuration.GetTransaction();
+            Assert.False(tran.Select<string, DateTime>("c", "LastSentPositionDate2").Exists);
+        }
+
+        [Fact]
         public void HandleBadAnswersFromServerShowsErrorAndSignsInAgain()
         {
             var ywc = Get<YadroHttpClient>("ywc");

@@ -123,6 +123,7 @@ namespace GpsFenriRia.Tests
             phone.Execute("quit");
             _M.Main = null;
             GpsAlarmService.wl = null;
+            GpsAlarmService.pm = null;
             Directory.Delete(dir, true);
         }
 
@@ -179,6 +180,14 @@ namespace GpsFenriRia.Tests
             // One jolt is capped, so a still second with it is still.
             StartCheck();
             Second(0f, jolt: 2f);
+            Assert.Equal(0, Held);
+
+            // A check started long after the last one ended: its first still sample ends no second.
+            Set(svc.MotionDetector, "lastMeasuredSecond", DateTime.Now.AddSeconds(-30));
+            StartCheck();
+            Sample(x);
+            Assert.Equal(1, Held);
+            Second(0f);
             Assert.Equal(0, Held);
 
             // A still second after ten moving ones is still (the sums start again each second).
@@ -269,6 +278,31 @@ namespace GpsFenriRia.Tests
         }
 
         [Fact]
+        public void ServiceCreatedAgainInTheSameProcessInitialisesAgain()
+        {
+            string home = Environment.GetEnvironmentVariable("HOME"), docs = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
+            Environment.SetEnvironmentVariable("HOME", dir);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", dir);
+            GpsCollectorService.InitIsAllowed = true;
+            try
+            {
+                var first = new GpsCollectorService();
+                first.Init();
+                first.OnDestroy();
+                var second = new GpsCollectorService();
+                second.Init();
+                Assert.NotNull(second.DBengine);
+                second.OnDestroy();
+            }
+            finally
+            {
+                GpsCollectorService.InitIsAllowed = false;
+                Environment.SetEnvironmentVariable("HOME", home);
+                Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", docs);
+            }
+        }
+
+        [Fact]
         public void AlarmBranchesReleaseTheWakeLockOnce()
         {
             // Every X minutes: the first alarm starts GPS, the next within 3 minutes stops it.
@@ -313,6 +347,16 @@ namespace GpsFenriRia.Tests
             Assert.True(svc.BluetoothIsON);
             Assert.Equal("AA:BB:CC:DD:EE:01", svc.EnabledBluetoothMAC);
             Assert.Equal(Log.LogBook, svc.LogMode);
+            Assert.Equal(0, Held);
+            // Before the headset proxy has connected the alarm fails, and still lets the lock go.
+            Set(svc, "_bluetoothHeadSetProxy", null);
+            Alarm();
+            Assert.Equal(0, Held);
+
+            // An alarm in a process that has no service takes no lock.
+            GpsAlarmService.pm = (PowerManager)svc.GetSystemService(Context.PowerService);
+            GpsAlarmService.Service = null;
+            new GpsAlarmService().OnReceive(svc, null);
             Assert.Equal(0, Held);
 
             // Motion sensor: no check while GPS is on, in free log, or within 5 s of a stop; else the
