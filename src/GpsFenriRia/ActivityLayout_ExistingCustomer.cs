@@ -74,8 +74,8 @@ namespace GpsFenriRia
                 return;
             }
 
-            // Only InSending is set here. btConnect stays enabled during recovery, but
-            // RecoveryPasswordSendIsDone re-enables it anyway.
+            // btConnect is disabled during recovery, and RecoveryPasswordSendIsDone re-enables it.
+            btConnect.Enabled = false;
             InSending = true;
 
             RecoveryPassword();

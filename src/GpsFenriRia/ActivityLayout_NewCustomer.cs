@@ -173,8 +173,7 @@ namespace GpsFenriRia
             // characters. The code is sent without separators.
             string companyBindingIDText = etCompanyBindingID.Text.Replace(" ", "").Replace("-", "").Trim();
 
-            // The company code is optional. If the field is blank, the previously stored
-            // CompanyBindingID is left as it was.
+            // The company code is optional. If the field is blank, no code is sent.
             if (companyBindingIDText != string.Empty)
             {
                 if (companyBindingIDText.Length != 12)
@@ -183,9 +182,8 @@ namespace GpsFenriRia
                     etCompanyBindingID.RequestFocus();
                     return;
                 }
-
-                Main.UserRegistration.CompanyBindingID = companyBindingIDText;
             }
+            Main.UserRegistration.CompanyBindingID = companyBindingIDText;
 
 
             if ((etEmail.Text == string.Empty) || (!Main.IsValidEmail(etEmail.Text)))
@@ -223,15 +221,15 @@ namespace GpsFenriRia
             }
             Main.UserRegistration.CarLicensePlate = Main.Activity.FindViewById<EditText>(Resource.Id.etCarLicensePlate).Text;
 
-            // An empty odometer field sends 0. A value above 2000000 or one int.Parse rejects,
-            // including overflow and negative signs, is refused.
+            // An empty odometer field sends 0. A negative value, one above 2000000 or one
+            // int.Parse rejects, including overflow, is refused.
             int InitialOdometrValue = 0;
             if (Main.Activity.FindViewById<EditText>(Resource.Id.etCarInitialOdometrValue).Text != string.Empty)
             {
                 try
                 {
                     InitialOdometrValue = int.Parse(Main.Activity.FindViewById<EditText>(Resource.Id.etCarInitialOdometrValue).Text);
-                    if (InitialOdometrValue > 2000000)
+                    if (InitialOdometrValue > 2000000 || InitialOdometrValue < 0)
                     {
                         Toast.MakeText(Main, Main.Resources.GetString(Resource.String.New_Customer_Not_Valid_Initial_Odometr), ToastLength.Short).Show();
                         Main.Activity.FindViewById<EditText>(Resource.Id.etCarInitialOdometrValue).RequestFocus();

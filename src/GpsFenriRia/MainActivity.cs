@@ -107,13 +107,15 @@ namespace GpsFenriRia
         }
 
         /// <summary>
-        /// Initialisation is allowed whatever grantResults contains; the results are not checked.
-        /// If the service is not bound yet, Init fails and only a toast is shown.
+        /// Initialisation is allowed only when every requested permission was granted. If the
+        /// service is not bound yet, Init fails and only a toast is shown.
         /// </summary>
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults)
         {
             //--------- Check app permissions ---------
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            if (grantResults.Contains(Permission.Denied))
+                return;
             try
             {
                 // #permissions granted - start Init()
@@ -262,8 +264,8 @@ namespace GpsFenriRia
 		{
 			base.OnResume();
 
-			// The first resume after OnCreate binds the service, and the layout is activated from
-			// the bind callback. Later resumes reactivate the layout directly.
+			// Every resume binds the service again (pause unbinds it), and the layout is activated
+			// from the bind callback.
 			if (OnCreateFired)
 			{
 				OnCreateFired = false;
@@ -272,7 +274,7 @@ namespace GpsFenriRia
 			}
 			else
 			{
-				_M.Main.ActivateCurrentGui();
+				BindToService();
 			}
 			OnCreateFired = false;
 

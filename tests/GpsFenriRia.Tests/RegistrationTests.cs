@@ -225,6 +225,9 @@ namespace GpsFenriRia.Tests
             Assert.Equal(("abcd1234efgh", "abcde", 2000000), (form.CompanyBindingID, form.Password, form.CarInitialOdometrValue));
             app.Do("type etCarInitialOdometrValue", "tap btCreateUser");
             Assert.Equal(0, form.CarInitialOdometrValue);
+            // A code cleared again is not sent.
+            app.Do("type etCompanyBindingID", "tap btCreateUser");
+            Assert.Equal("", form.CompanyBindingID);
         }
 
         [Fact]

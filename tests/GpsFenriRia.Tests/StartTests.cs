@@ -32,9 +32,18 @@ namespace GpsFenriRia.Tests
         public void GrantInitialisesServiceAndIsRemembered()
         {
             string data;
-            using (var device = Device.Start(null))
+            using (var denied = Device.Start(null))
             {
-                data = device.Data;
+                data = denied.Data;
+                denied.WaitFor("^PERMISSIONS: ");
+                denied.Do("deny");
+                denied.Do("wait 1");
+                Assert.False(Directory.Exists(Path.Combine(data, "V1")) || File.Exists(Path.Combine(data, "V1")));
+                denied.Do("quit");
+            }
+
+            using (var device = Device.Start(null, data))
+            {
                 device.WaitFor("^PERMISSIONS: ");
                 Assert.False(File.Exists(Path.Combine(data, "dbV1")));
                 device.Do("grant");

@@ -122,7 +122,8 @@ namespace StandIn.Device
                         Main.Invoke(() => lastDialog?.Press(which));
                         break;
                     }
-                case "grant": Main.Invoke(Grant); break;
+                case "grant": Main.Invoke(() => Grant(true)); break;
+                case "deny": Main.Invoke(() => Grant(false)); break;
                 case "pause":
                     if (activity != null && !paused)
                     {

@@ -214,21 +214,22 @@ namespace StandIn.Device
         }
 
         /// <summary>The user grants the pending request; the grant is kept in the data folder.</summary>
-        void Grant()
+        void Grant(bool allow)
         {
             PermissionRequest r = pendingRequest;
             if (r == null)
             {
-                Console.Error.WriteLine("grant: no permission request is pending");
+                Console.Error.WriteLine("grant/deny: no permission request is pending");
                 return;
             }
             pendingRequest = null;
-            lock (granted)
-            {
-                granted.UnionWith(r.Permissions);
-                File.WriteAllLines(permissionsFile, granted.OrderBy(p => p));
-            }
-            r.Activity.OnRequestPermissionsResult(r.RequestCode, r.Permissions, r.Permissions.Select(p => Permission.Granted).ToArray());
+            if (allow)
+                lock (granted)
+                {
+                    granted.UnionWith(r.Permissions);
+                    File.WriteAllLines(permissionsFile, granted.OrderBy(p => p));
+                }
+            r.Activity.OnRequestPermissionsResult(r.RequestCode, r.Permissions, r.Permissions.Select(p => allow ? Permission.Granted : Permission.Denied).ToArray());
         }
 
         internal void StartActivity(Intent intent) => Print("ACTIVITY: " + intent.Describe());
