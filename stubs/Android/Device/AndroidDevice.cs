@@ -213,7 +213,7 @@ namespace StandIn.Device
             pendingRequest = new PermissionRequest { Activity = requester, Permissions = permissions, RequestCode = requestCode };
         }
 
-        /// <summary>The user grants the pending request; the grant is kept in the data folder.</summary>
+        /// <summary>The user grants or denies the pending request; a grant is kept in the data folder.</summary>
         void Grant(bool allow)
         {
             PermissionRequest r = pendingRequest;
