@@ -70,7 +70,7 @@ namespace GpsFenriRia {
                 am.SetRepeating(
 					AlarmType.ElapsedRealtimeWakeup,
 					
-					(long)DateTime.UtcNow.Millisecond,
+					DateTime.UtcNow.Millisecond,
                		(1000L * 30L * 1L),
                     pi);
             }

@@ -33,7 +33,7 @@ namespace GpsFenriRia
         public DBreezeEngine DBengineConfiguration;
         private Timer tmr;
 
-        private YadroHttpClient ywc;
+        private YadroHttpClient httpClient;
         public UserProfile UserProfile;
 
         private string SendStatistic = "";
@@ -57,7 +57,7 @@ namespace GpsFenriRia
         DateTime FixedTimeOfGpsStart = DateTime.Now;
         DateTime FixedTimeOfGpsStop = new DateTime(1970, 1, 1);
         DateTime LastEachXminLog = new DateTime(1970, 1, 1);
-        DateTime udtLastStoredLocation = DateTime.Now;
+        DateTime lastStoredLocationTime = DateTime.Now;
 
         PositionEvent LastStoredPositionEvent = null;
         object lock_lastInsertedEventTime = new object();
@@ -69,7 +69,7 @@ namespace GpsFenriRia
         object lock_insertedPositionEvents = new object();
         long totalInsertedPositionEvents = 0;
 
-        PositionEvent currentLocation;
+        PositionEvent lastAcceptedPosition;
         Location CurrentLocation;
         object lock_currentLocation = new object();
 
@@ -83,9 +83,6 @@ namespace GpsFenriRia
 
         MediaPlayer _player;
         bool? playGpsOn = null;
-
-        int tmp_dgr = 0, tmp_dist_chk = 0;
-        float tmp_dist = 0;
 
         public bool BluetoothIsON = false;
 
@@ -130,8 +127,8 @@ namespace GpsFenriRia
                     tran.Commit();
                 }
 
-                if (ywc != null)
-                    ywc.Password = password;
+                if (httpClient != null)
+                    httpClient.Password = password;
 
                 WRONG_CREDENTIALS = false;
 
@@ -255,7 +252,7 @@ namespace GpsFenriRia
 
         public override IBinder OnBind(Intent intent)
         {
-            return new RensaRel.Android.Services.ServiceBinder<GpsCollectorService>(this) as IBinder;
+            return new RensaRel.Android.Services.ServiceBinder<GpsCollectorService>(this);
         }
         public void UnsubscribeGpsAlarm()
         {
@@ -406,10 +403,10 @@ namespace GpsFenriRia
                     tmr = null;
                 }
 
-                if (ywc != null)
+                if (httpClient != null)
                 {
-                    ywc.Dispose();
-                    ywc = null;
+                    httpClient.Dispose();
+                    httpClient = null;
                 }
 
                 lastSentPositionEventDate = DateTime.MinValue;
@@ -498,7 +495,7 @@ namespace GpsFenriRia
                 {
                     var res = tran.Select<string, int>("c", "UseWtaLogic" + UserProfile.ProfileId);
                     if (res.Exists)
-                        this.UseWTA = res.Value == 1 ? true : false;
+                        this.UseWTA = res.Value == 1;
 
                     var res1 = tran.Select<string, DateTime>("c", "LastSentWtaStamp" + UserProfile.ProfileId);
                     if (res1.Exists)
@@ -528,8 +525,8 @@ namespace GpsFenriRia
                     tmr.Start();
                 }
 
-                if (ywc == null && UserProfile != null)
-                    ywc = new YadroHttpClient(UserProfile.YadroServerHttpString, UserProfile.Login, UserProfile.Password);
+                if (httpClient == null && UserProfile != null)
+                    httpClient = new YadroHttpClient(UserProfile.YadroServerHttpString, UserProfile.Login, UserProfile.Password);
 
 
                 if (UserProfile != null)
@@ -566,13 +563,13 @@ namespace GpsFenriRia
             if (pendingIntent == null)
                 pendingIntent = PendingIntent.GetActivity(this, 0, new Intent(this, typeof(MainActivity)), 0);
 
-            string Text = _M.Main.GetRString(Resource.String.status);
+            string text = _M.Main.GetRString(Resource.String.status);
 
             if (PrivateRouteIsOn)
-                Text = _M.Main.GetRString(Resource.String.freizeit_pr_tr);
+                text = _M.Main.GetRString(Resource.String.freizeit_pr_tr);
             else
                 if (_M.Main.SERVICE.GetLogMode() == GpsCollectorService.eLogMode.FreeLog)
-                Text = _M.Main.GetRString(Resource.String.freetrip);
+                text = _M.Main.GetRString(Resource.String.freetrip);
 
             Notification.Builder builder = null;
 
@@ -597,7 +594,7 @@ namespace GpsFenriRia
             .SetContentIntent(pendingIntent)
             .SetContentTitle(CHANNEL_NAME)
             .SetSmallIcon(Resource.Drawable.sniper)
-                .SetContentText(Text);
+                .SetContentText(text);
             Notify(builder);
 
         }
@@ -738,25 +735,25 @@ namespace GpsFenriRia
                     {
                         if (prevPairingVersion.Value == true)
                         {
-                            tran.Insert<string, int>("c", "LogStartMode", 2);
+                            tran.Insert<string, int>("c", "LogStartMode", (int)eLogStartMode.BluetoothDevices);
                             this.LogStartMode = eLogStartMode.BluetoothDevices;
                         }
                         tran.RemoveKey<string>("c", "BluetoothPairingInUse");
                     }
                     else
                     {
-                        var smode = tran.Select<string, int>("c", "LogStartMode");
+                        var storedStartMode = tran.Select<string, int>("c", "LogStartMode");
                         // A missing key gives Value 0, which is not a valid start mode, so
                         // MotionSensor stays as the default.
-                        if (smode.Value > 0)
-                            this.LogStartMode = (eLogStartMode)smode.Value;
+                        if (storedStartMode.Value > 0)
+                            this.LogStartMode = (eLogStartMode)storedStartMode.Value;
                     }
 
-                    var bluetoothsBeforeEnhancements = tran.Select<string, byte[]>("c", "EnabledBluetoothDevices");
+                    var storedBluetoothDevices = tran.Select<string, byte[]>("c", "EnabledBluetoothDevices");
                     BluetoothDevice bd = null;
-                    if (bluetoothsBeforeEnhancements.Exists)
+                    if (storedBluetoothDevices.Exists)
                     {
-                        this.EnabledBluetoothDevices = ProtobufSerializer.DeserializeProtobuf<List<BluetoothDevice>>(bluetoothsBeforeEnhancements.Value);
+                        this.EnabledBluetoothDevices = ProtobufSerializer.DeserializeProtobuf<List<BluetoothDevice>>(storedBluetoothDevices.Value);
                     }
                     else // upgrading from old one
                     {
@@ -778,8 +775,8 @@ namespace GpsFenriRia
                     
                     // Only the presence of this key is checked. Any stored value, even true, turns
                     // the 1-minute logic off.
-                    var smog = tran.Select<string, bool>("c", "UseSmartGpsOffLogic1Minute");
-                    if (smog.Exists)
+                    var smartGpsOffSetting = tran.Select<string, bool>("c", "UseSmartGpsOffLogic1Minute");
+                    if (smartGpsOffSetting.Exists)
                     {
                         this.Accelerometer_UseSmartGPS1minuteOffLogic = false;
                     }
@@ -832,7 +829,7 @@ namespace GpsFenriRia
             }
             catch (Exception ex)
             {
-                Log.Debug("GpsCollectorService", "***LoadGlobalConfiguration" + ex.ToString());
+                Log.Debug("GpsCollectorService", "***SaveGlobalConfiguration" + ex.ToString());
             }
 
             return gc;
@@ -872,10 +869,10 @@ namespace GpsFenriRia
                 if (this.DBengineConfiguration != null)
                     this.DBengineConfiguration.Dispose();
 
-                if (ywc != null)
+                if (httpClient != null)
                 {
-                    ywc.Dispose();
-                    ywc = null;
+                    httpClient.Dispose();
+                    httpClient = null;
                 }
 
                 if (_connectivitymanager != null)
@@ -894,7 +891,7 @@ namespace GpsFenriRia
         }
 
         int offByFix = 0;
-        bool gpsCheckPointer = false;
+        bool falseStartChecked = false;
         /// <summary>
         /// Runs every timer tick and only ever turns GPS off. In FreeLog GPS is never turned off
         /// here. In each LogBook start mode the condition that started GPS is checked again.
@@ -923,7 +920,7 @@ namespace GpsFenriRia
                         // stop GPS in 3 minutes once moving stops
                         DateTime n = DateTime.Now;
                         // Motion mode: no row stored for 3 minutes means the vehicle has stopped.
-                        if (n.Subtract(this.udtLastStoredLocation).TotalMinutes >= 3)
+                        if (n.Subtract(this.lastStoredLocationTime).TotalMinutes >= 3)
                         {
                             StopGpsAcquisition();
                             return;
@@ -933,17 +930,17 @@ namespace GpsFenriRia
                         // after start. If nothing was stored for 50 s and the live fix is within
                         // 10 m of the last stored row, the start is treated as a false motion
                         // trigger. offByFix counts these cases and is shown in the statistics.
-                        if (!gpsCheckPointer)
+                        if (!falseStartChecked)
                         {
                             if (n.Subtract(this.FixedTimeOfGpsStart).TotalSeconds >= 50)
                             {
                                 if (n.Subtract(this.FixedTimeOfGpsStart).TotalSeconds < 50 + 70)
                                 {
-                                    if (n.Subtract(udtLastStoredLocation).TotalSeconds >= 50)
+                                    if (n.Subtract(lastStoredLocationTime).TotalSeconds >= 50)
                                     {
-                                        // The pointer is set before the null check, so a missing
+                                        // The flag is set before the null check, so a missing
                                         // location still uses up the single check for this start.
-                                        gpsCheckPointer = true;
+                                        falseStartChecked = true;
                                         
                                         if (IndependentLocation == null || LastStoredPositionEvent == null)
                                             return;
@@ -1001,16 +998,16 @@ namespace GpsFenriRia
 
                         // check if bluetooth headset is connected                  
 
-                        foreach (Android.Bluetooth.BluetoothDevice deviceA in _bluetoothHeadSetProxy.ConnectedDevices)
+                        foreach (Android.Bluetooth.BluetoothDevice connectedDevice in _bluetoothHeadSetProxy.ConnectedDevices)
                         {
-                            foreach (BluetoothDevice deviceB in EnabledBluetoothDevices)
+                            foreach (BluetoothDevice enabledDevice in EnabledBluetoothDevices)
                             {
                                 // MAC comparison ignores case, so stored addresses in either case
                                 // still match the connected headset.
-                                if (deviceA.Address.Equals(deviceB.MAC, StringComparison.OrdinalIgnoreCase))
+                                if (connectedDevice.Address.Equals(enabledDevice.MAC, StringComparison.OrdinalIgnoreCase))
                                 {
                                     BluetoothIsON = true;
-                                    EnabledBluetoothMAC = deviceB.MAC;
+                                    EnabledBluetoothMAC = enabledDevice.MAC;
                                     LogMode = eLogMode.LogBook;
                                     StartGpsAcquisition();
                                     GpsAlarmService.wl.Release();
@@ -1118,12 +1115,10 @@ namespace GpsFenriRia
                 // save the last position before start - to fix movement started
                 if (IndependentLocation != null)
                 {
-                    // This is the same object as IndependentLocation, not a copy, so its udt is
-                    // changed in place as well. Backdating by 5 s places the start row before the
-                    // first new fix.
-                    PositionEvent pe2 = IndependentLocation;
-                    pe2.udt = DateTime.UtcNow.Subtract(new TimeSpan(0, 0, 5)); // move it 5 seconds earlier
-                    this.SaveLogBookPosition(pe2);
+                    // IndependentLocation itself, not a copy, gets the new udt. Backdating by 5 s
+                    // places the start row before the first new fix.
+                    IndependentLocation.udt = DateTime.UtcNow.Subtract(new TimeSpan(0, 0, 5)); // move it 5 seconds earlier
+                    this.SaveLogBookPosition(IndependentLocation);
                 }
 
 
@@ -1138,10 +1133,10 @@ namespace GpsFenriRia
                 _locationManager.RequestLocationUpdates(LocationManager.GpsProvider,
                     1000, 5f, this, Looper.MainLooper);
 
-                udtLastStoredLocation = DateTime.Now;
+                lastStoredLocationTime = DateTime.Now;
 
                 FixedTimeOfGpsStart = DateTime.Now;
-                gpsCheckPointer = false;
+                falseStartChecked = false;
 
                 GpsIsOn = true;
 
@@ -1316,7 +1311,7 @@ namespace GpsFenriRia
             {
                 // On any exception the HTTP client is replaced with a fresh one built from the
                 // current profile credentials.
-                ywc = new YadroHttpClient(UserProfile.YadroServerHttpString, UserProfile.Login, UserProfile.Password);
+                httpClient = new YadroHttpClient(UserProfile.YadroServerHttpString, UserProfile.Login, UserProfile.Password);
                 STAT_SEND_SRV_MSG = this.Resources.GetString(Resource.String.sending_error) + " [8]";
                 SendStatistic = "[" + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + "] [ERROR]";
                 Log.Debug("GpsCollectorService.SendEventsToServer", "Error: " + ex.ToString());
@@ -1349,9 +1344,7 @@ namespace GpsFenriRia
             byte[] cEvent = null;
             int totalSize = 0;
 
-            // always take 2Mb total
-
-            int sizeB = 0;
+            // at most 100 rows and 1,900,000 bytes per batch
 
             using (Transaction tran = this.DBengine.GetTransaction())
             {
@@ -1392,11 +1385,10 @@ namespace GpsFenriRia
             }
             if (pEvents.Count() > 0)
             {
-                sizeB = totalSize;
-                STAT_SEND_SRV_MSG = String.Format(this.Resources.GetString(Resource.String.sendingevents), pEvents.Count(), sizeB) ;
-                SendStatistic = "[" + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + "] sending " + pEvents.Count.ToString() + " [" + sizeB.ToString() + " B]";
+                STAT_SEND_SRV_MSG = String.Format(this.Resources.GetString(Resource.String.sendingevents), pEvents.Count(), totalSize) ;
+                SendStatistic = "[" + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + "] sending " + pEvents.Count.ToString() + " [" + totalSize.ToString() + " B]";
 
-                var req = await ywc.GetAuthorisedRequest(System.Net.Http.HttpMethod.Post, "/modules.http.GM_PersonalDevice/gccloggerpositions");
+                var req = await httpClient.GetAuthorisedRequest(System.Net.Http.HttpMethod.Post, "/modules.http.GM_PersonalDevice/gccloggerpositions");
                 // A null request means authorisation did not produce a request. Only the literal
                 // error "CREDENTIALS_WRONG" raises the wrong-credentials flag shown to the user.
                 if (req.HttpRequest == null)
@@ -1416,7 +1408,7 @@ namespace GpsFenriRia
                 WRONG_CREDENTIALS = false;
 
                 req.HttpRequest.Content = new System.Net.Http.ByteArrayContent(ProtobufSerializer.SerializeProtobuf(pEvents));
-                var resp = await ywc.SendAsync(req.HttpRequest);
+                var resp = await httpClient.SendAsync(req.HttpRequest);
                 req.HttpRequest.Dispose();
 
                 if (resp == null)
@@ -1457,7 +1449,7 @@ namespace GpsFenriRia
                     }
                     lastSentPositionEventDate = lastDt;
                     this.TotalSentEventsQuantityPerProfile = this.TotalSentEventsQuantityPerProfile + pEvents.Count();
-                    this.TotalSendBytes = this.TotalSendBytes + sizeB;
+                    this.TotalSendBytes = this.TotalSendBytes + totalSize;
 
                     STAT_SEND_SRV_MSG = String.Format(this.Resources.GetString(Resource.String.sentevents), pEvents.Count(), totalSize);
                     SendStatistic = "[" + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + "] sent " + pEvents.Count.ToString() + " [" + totalSize.ToString() + " B]";
@@ -1481,27 +1473,22 @@ namespace GpsFenriRia
         private async Task<bool> SendWTAEvents()
         {
             UserProfile profile = UserProfile;
-            List<byte[]> pEvents = new List<byte[]>();
+            List<byte[]> wtaEvents = new List<byte[]>();
             DateTime lastDt = DateTime.MinValue;
-            byte[] cEvent = null;
-
-            int sizeB = 0;
 
             using (Transaction tran = this.DBengine.GetTransaction())
             {
                 foreach (var el in tran.SelectForwardStartFrom<DateTime, byte[]>("wta" + UserProfile.ProfileId, lastSentWtaEventDate, false).Take(400))
                 {
-                    cEvent = el.Value;
-       
-                        pEvents.Add(cEvent);
+                        wtaEvents.Add(el.Value);
                         lastDt = el.Key;
                 }
             }
 
-            if (pEvents.Count() < 1)
+            if (wtaEvents.Count() < 1)
                 return true;
 
-            var req = await ywc.GetAuthorisedRequest(System.Net.Http.HttpMethod.Post, "/modules.http.GM_WTA/gccloggerwta");
+            var req = await httpClient.GetAuthorisedRequest(System.Net.Http.HttpMethod.Post, "/modules.http.GM_WTA/gccloggerwta");
             if (req.HttpRequest == null)
             {
                 if (req.Error == "CREDENTIALS_WRONG")
@@ -1512,8 +1499,8 @@ namespace GpsFenriRia
 
             WRONG_CREDENTIALS = false;
 
-            req.HttpRequest.Content = new System.Net.Http.ByteArrayContent(ProtobufSerializer.SerializeProtobuf(pEvents));
-            var resp = await ywc.SendAsync(req.HttpRequest);
+            req.HttpRequest.Content = new System.Net.Http.ByteArrayContent(ProtobufSerializer.SerializeProtobuf(wtaEvents));
+            var resp = await httpClient.SendAsync(req.HttpRequest);
             req.HttpRequest.Dispose();
 
             if (resp == null || resp.Content == null)
@@ -1551,28 +1538,28 @@ namespace GpsFenriRia
             {
                 STAT_SEND_SRV_MSG = this.Resources.GetString(Resource.String.sending_error) + " [7]";
                 SendStatistic = "[" + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") +"] [ERR: 0] Authentication data is wrong.";
-                ywc.ForceAuthorisation();
+                httpClient.ForceAuthorisation();
             }
             else
             if (res == "SERVER_ERROR_1")
             {
                 STAT_SEND_SRV_MSG = this.Resources.GetString(Resource.String.sending_error) + " [3]";
                 SendStatistic = "[" + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") +"] [ERR: 1]";
-                ywc.ForceAuthorisation();
+                httpClient.ForceAuthorisation();
             }
             else
             if (res == "SERVER_ERROR_2")
             {
                 STAT_SEND_SRV_MSG = this.Resources.GetString(Resource.String.sending_error) + " [4]";
                 SendStatistic = "[" + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + "] [ERR: 2]";
-                ywc.ForceAuthorisation();
+                httpClient.ForceAuthorisation();
             }
             else
             if (res == "SERVER_ERROR_GA_CREATE_FAILED")
             {
                 STAT_SEND_SRV_MSG = this.Resources.GetString(Resource.String.sending_error) + " [5]";
                 SendStatistic = "[" + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + "] [ERR: 3] Will be resent.";
-                ywc.ForceAuthorisation();
+                httpClient.ForceAuthorisation();
             }
             else
             {
@@ -1656,7 +1643,7 @@ namespace GpsFenriRia
 
                     // CheckGpsAcquisition measures idle time from this local-time stamp, so every
                     // stored row postpones the 3-minute motion-mode shutdown.
-                    udtLastStoredLocation = DateTime.Now;
+                    lastStoredLocationTime = DateTime.Now;
                 }
 
                 int added = 0;
@@ -1736,27 +1723,27 @@ namespace GpsFenriRia
 
                     this.IndependentLocation = pe;
 
-                    if (currentLocation == null)
+                    if (lastAcceptedPosition == null)
                     {
-                        currentLocation = pe;
+                        lastAcceptedPosition = pe;
                     }
                     else
                     {
                         // check if movement was more than m
                         float[] distance = new float[1];
 
-                        Location.DistanceBetween(currentLocation.Lat, currentLocation.Lon,
+                        Location.DistanceBetween(lastAcceptedPosition.Lat, lastAcceptedPosition.Lon,
                                                  pe.Lat, pe.Lon,
                                                  distance);
 
-                        int _distance_chk = UserProfile.LogIntervalWithBearing;
+                        int minDistance = UserProfile.LogIntervalWithBearing;
                         int deg = 0;
 
-                        if (currentLocation.Bearing != null && pe.Bearing != null)
+                        if (lastAcceptedPosition.Bearing != null && pe.Bearing != null)
                         {
                             // The smaller angle between both bearings, so 350° and 10° are 20°
                             // apart and 90° and 270° are 180° apart.
-                            float bear1 = (float)currentLocation.Bearing;
+                            float bear1 = (float)lastAcceptedPosition.Bearing;
                             float bear2 = (float)pe.Bearing;
 
                             deg = System.Convert.ToInt32(Math.Abs(bear2 - bear1));
@@ -1764,23 +1751,18 @@ namespace GpsFenriRia
 
                             if (deg <= UserProfile.LogBearing)
                             {
-                                _distance_chk = UserProfile.LogIntervalStraight;
+                                minDistance = UserProfile.LogIntervalStraight;
                             }
                             
                             else
-                                _distance_chk = UserProfile.LogIntervalWithBearing;
+                                minDistance = UserProfile.LogIntervalWithBearing;
 
                         }
 
-                        if (distance[0] >= _distance_chk)
+                        if (distance[0] >= minDistance)
                         {
-                            tmp_dgr = deg;
-                            tmp_dist_chk = _distance_chk;
-                            tmp_dist = distance[0];
-
-
                             // Below 1 knot, or with no speed, the point is not stored and
-                            // currentLocation is not moved. The last held moving point, if any, is
+                            // lastAcceptedPosition is not moved. The last held moving point, if any, is
                             // flushed instead, so a stop is recorded once at its last moving
                             // position.
                             if (LogMode == eLogMode.LogBook && (pe.Speed == null || pe.Speed < 1))
@@ -1799,7 +1781,7 @@ namespace GpsFenriRia
                                 return; // save the next event
                             }
 
-                            currentLocation = pe;
+                            lastAcceptedPosition = pe;
 
                         }
                         else
@@ -1817,7 +1799,7 @@ namespace GpsFenriRia
                     }
                 }
 
-                // With LogEventsOnly set, accepted fixes only advance currentLocation. Rows are
+                // With LogEventsOnly set, accepted fixes only advance lastAcceptedPosition. Rows are
                 // then written only through SaveEvent.
                 if (!UserProfile.LogEventsOnly) // to save it by DISTANCE not the Event
                 {

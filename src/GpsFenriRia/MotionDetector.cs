@@ -15,13 +15,13 @@ namespace GpsFenriRia
 		GpsCollectorService Service;
 
 		bool MovementInCurrentSecond = false;
-		bool newMax = true;
+		bool needsBaseline = true;
 		public float MaxVolume = 0;
 
 		
 		/// <summary>
-		/// With the check being &gt;= after the increment, the result is true once 15 consecutive
-		/// seconds have shown movement.
+		/// The check runs before the increment, so the result is true in the 16th consecutive
+		/// moving second.
 		/// </summary>
 		int timeRangeSec = 15;
 		public bool CheckIsStarted = false;
@@ -38,7 +38,7 @@ namespace GpsFenriRia
         float dZ = 0.0f;
         float prevZ = 0.0f;
         int iterCnt = 0;
-		int qantityOfCheckedSeconds = 0;
+		int quantityOfCheckedSeconds = 0;
 		DateTime lastMeasuredSecond = DateTime.Now;
 
 		/// <summary>
@@ -78,7 +78,7 @@ namespace GpsFenriRia
 					if (!CheckIsStarted)
 					{
 						CheckIsStarted = true;
-						newMax = true;
+						needsBaseline = true;
 					}
 
 					
@@ -95,14 +95,14 @@ namespace GpsFenriRia
 		{
 			// The first sample after a restart only sets the baseline values and starts the first
 			// second; no delta is computed from stale previous readings.
-			if (newMax)
+			if (needsBaseline)
 			{
 
 				
 
 				MaxVolume = 0.0f;
-                qantityOfCheckedSeconds = 0;
-				newMax = false;
+                quantityOfCheckedSeconds = 0;
+				needsBaseline = false;
 
                 iterCnt = 0;
                 dX = 0.0f;
@@ -142,8 +142,8 @@ namespace GpsFenriRia
 
             iterCnt++;
 			MovementInCurrentSecond = false;
-			DateTime currentMmt = DateTime.Now;
-			if ((currentMmt.Subtract(lastMeasuredSecond).TotalMilliseconds) > 1000)
+			DateTime now = DateTime.Now;
+			if ((now.Subtract(lastMeasuredSecond).TotalMilliseconds) > 1000)
 			{
 				
 
@@ -183,7 +183,7 @@ namespace GpsFenriRia
                     CheckIsStarted = false;
                     return;
 				}
-				else if(qantityOfCheckedSeconds >= timeRangeSec)
+				else if(quantityOfCheckedSeconds >= timeRangeSec)
 				{
 					Service._sensorManager.UnregisterListener(Service);
 					CheckIsStarted = false;
@@ -192,9 +192,9 @@ namespace GpsFenriRia
 				}
                 
 
-                lastMeasuredSecond = currentMmt;
+                lastMeasuredSecond = now;
 
-                qantityOfCheckedSeconds ++;
+                quantityOfCheckedSeconds ++;
 
             }
 		}

@@ -22,7 +22,7 @@ namespace GpsFenriRia.Tests
             service.DBengine = new DBreezeEngine(folder);
             service.UserProfile = new UserProfile { ProfileId = 1, LogIntervalStraight = 300, LogIntervalWithBearing = 5, LogBearing = 10 };
             Set("_locationManager", Activator.CreateInstance(typeof(LocationManager), true));
-            Set("ywc", new YadroHttpClient("http://127.0.0.1:9", "max@example.com", "secret"));
+            Set("httpClient", new YadroHttpClient("http://127.0.0.1:9", "max@example.com", "secret"));
         }
 
         public void Dispose()
@@ -150,7 +150,7 @@ namespace GpsFenriRia.Tests
             using var configuration = new DBreezeEngine(Path.Combine(folder, "c"));
             service.DBengineConfiguration = configuration;
             Set("_connectivitymanager", Activator.CreateInstance(typeof(Android.Net.ConnectivityManager), true));
-            Set("ywc", new YadroHttpClient(url, "max@example.com", "secret"));
+            Set("httpClient", new YadroHttpClient(url, "max@example.com", "secret"));
             Call("SaveLocationDB", new PositionEvent { Lat = 52.5, Lon = 13.4, udt = DateTime.UtcNow });
 
             // The first profile's upload waits for its answer while the second profile's begins.
@@ -172,18 +172,18 @@ namespace GpsFenriRia.Tests
         [Fact]
         public void HandleBadAnswersFromServerShowsErrorAndSignsInAgain()
         {
-            var ywc = Get<YadroHttpClient>("ywc");
+            var httpClient = Get<YadroHttpClient>("httpClient");
             FieldInfo token = typeof(YadroHttpClient).GetField("token", Private);
             foreach (var (answer, shown, statistic, again) in new[] {
                 ("AUTH IS WRONG", "[7]", "[ERR: 0] Authentication data is wrong.", true), ("SERVER_ERROR_1", "[3]", "[ERR: 1]", true),
                 ("SERVER_ERROR_2", "[4]", "[ERR: 2]", true), ("SERVER_ERROR_GA_CREATE_FAILED", "[5]", "[ERR: 3] Will be resent.", true),
                 ("Bad Gateway", "[6]", "[ERROR] Unknown answer: Bad Gateway", false) })
             {
-                token.SetValue(ywc, "t");
+                token.SetValue(httpClient, "t");
                 Call("HandleBadAnswersFromServer", answer);
                 Assert.Equal("Sending error " + shown, Get<string>("STAT_SEND_SRV_MSG"));
                 Assert.EndsWith("] " + statistic, Get<string>("SendStatistic"));
-                Assert.Equal(again, token.GetValue(ywc) == null);
+                Assert.Equal(again, token.GetValue(httpClient) == null);
             }
         }
     }

@@ -221,11 +221,11 @@ namespace GpsFenriRia.Tests
         {
             // Motion: stopped after 3 minutes without a stored row, not before; free log never.
             svc.StartGpsAcquisition();
-            Set(svc, "udtLastStoredLocation", DateTime.Now.AddSeconds(-175));
+            Set(svc, "lastStoredLocationTime", DateTime.Now.AddSeconds(-175));
             Check();
             Assert.True(GpsOn);
             svc.LogMode = Log.FreeLog;
-            Set(svc, "udtLastStoredLocation", DateTime.Now.AddMinutes(-10));
+            Set(svc, "lastStoredLocationTime", DateTime.Now.AddMinutes(-10));
             Check();
             Assert.True(GpsOn);
             svc.LogMode = Log.LogBook;
@@ -239,7 +239,7 @@ namespace GpsFenriRia.Tests
                 svc.IndependentLocation = null;
                 svc.StartGpsAcquisition();
                 Set(svc, "FixedTimeOfGpsStart", DateTime.Now.AddSeconds(-secondsAgo));
-                Set(svc, "udtLastStoredLocation", DateTime.Now.AddSeconds(-55));
+                Set(svc, "lastStoredLocationTime", DateTime.Now.AddSeconds(-55));
                 Set(svc, "LastStoredPositionEvent", At(52.5));
                 svc.IndependentLocation = At(fixLat);
                 Check();
