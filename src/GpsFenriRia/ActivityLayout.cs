@@ -22,7 +22,8 @@ namespace GpsFenriRia
         }
 
         /// <summary>
-        /// Result of an activity that the screen started with request code 1234984468.
+        /// Result of an activity that the screen started with request code
+        /// ActivityLayout_CreateRouteDescription.VOICE_RECOGNITION_REQUEST_CODE.
         /// </summary>
         public virtual void OnExternalActivityResult(Result resultCode, Intent data)
         {

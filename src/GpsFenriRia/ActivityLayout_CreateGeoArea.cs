@@ -38,7 +38,7 @@ namespace GpsFenriRia
             btSaveGeoArea.Click += btSaveGeoArea_Click;
             etGaAddress = _M.Main.Activity.FindViewById<EditText>(Resource.Id.etGA_CreateGeoArea_Address);
             etGaName = _M.Main.Activity.FindViewById<EditText>(Resource.Id.etGA_CreateGeoArea_Name);
-            etGaName.AfterTextChanged += MainActivity_AfterTextChanged;
+            etGaName.AfterTextChanged += etGaName_AfterTextChanged;
             etGaName.RequestFocus();
 
             address = null;
@@ -80,7 +80,7 @@ namespace GpsFenriRia
         /// The address box is rebuilt on every change of the name, so manual edits in the address
         /// box are overwritten while typing a name.
         /// </summary>
-        private void MainActivity_AfterTextChanged(object sender, Android.Text.AfterTextChangedEventArgs e)
+        private void etGaName_AfterTextChanged(object sender, Android.Text.AfterTextChangedEventArgs e)
         {
             FormAddressLine();
         }
@@ -154,22 +154,22 @@ namespace GpsFenriRia
                 }
 
                 // 32 is the value used when none of the three radio buttons is checked.
-                int ladeOrt = 32;
+                int routePointType = 32;
                 if (_M.Main.Activity.FindViewById<RadioButton>(Resource.Id.rbGA_CreateGeoArea_GeschäftlichGa).Checked)
                 {
-                    ladeOrt = 16384;
+                    routePointType = 16384;
                 }
                 else if (_M.Main.Activity.FindViewById<RadioButton>(Resource.Id.rbGA_CreateGeoArea_PrivatGa).Checked)
                 {
-                    ladeOrt = 64;
+                    routePointType = 64;
                 }
                 else if (_M.Main.Activity.FindViewById<RadioButton>(Resource.Id.rbGA_CreateGeoArea_Both).Checked)
                 {
-                    ladeOrt = 16;
+                    routePointType = 16;
                 }
                 else
                 {
-                    ladeOrt = 32;
+                    routePointType = 32;
                 }
 
                 GccGeoArea createGeoArea = new GccGeoArea();
@@ -178,7 +178,7 @@ namespace GpsFenriRia
                 createGeoArea.IsCompanyLevelArea = false;
                 createGeoArea.Address = etGaAddress.Text;
                 createGeoArea.Description = _M.Main.Activity.FindViewById<EditText>(Resource.Id.etGA_CreateGeoArea_Description).Text;
-                createGeoArea.RoutePointType = ladeOrt;
+                createGeoArea.RoutePointType = routePointType;
 
                 // Rectangle around the current position, ±0.0027° longitude (X) and ±0.0015°
                 // latitude (Y). Top-left has the smaller X and larger Y. Example: lon 10.0, lat

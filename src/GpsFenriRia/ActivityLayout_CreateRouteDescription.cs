@@ -46,7 +46,7 @@ namespace GpsFenriRia
             {
                 _M.Main.Activity.CloseKeyboard();
 
-                // Check name
+                // Check description
                 string routeDescription = et_SetDescription_Description.Text;
                 // Text that is empty or only whitespace is rejected. Text that passes is saved
                 // untrimmed.

@@ -353,10 +353,10 @@ namespace GpsFenriRia
                                     defprofile.ProfileId = 1;
                             }
 
-                            byte[] _db1_data = ProtobufSerializer.SerializeProtobuf(defprofile);
+                            byte[] profileBytes = ProtobufSerializer.SerializeProtobuf(defprofile);
 
-                            tran.Insert<uint, byte[]>("u", defprofile.ProfileId, _db1_data);
-                            tran.Insert<string, byte[]>("c", "DefaultUserProfile", _db1_data);
+                            tran.Insert<uint, byte[]>("u", defprofile.ProfileId, profileBytes);
+                            tran.Insert<string, byte[]>("c", "DefaultUserProfile", profileBytes);
                             tran.Commit();
                         }
 

@@ -387,12 +387,12 @@ namespace GpsFenriRia
                                     defprofile.ProfileId = 1;
                             }
 
-                            byte[] _db1_data = ProtobufSerializer.SerializeProtobuf(defprofile);
+                            byte[] profileBytes = ProtobufSerializer.SerializeProtobuf(defprofile);
 
-                            tran.Insert<uint, byte[]>("u", defprofile.ProfileId, _db1_data);
+                            tran.Insert<uint, byte[]>("u", defprofile.ProfileId, profileBytes);
                             // The same bytes are also stored under a fixed key in "c" to mark this
                             // profile as the device default.
-                            tran.Insert<string, byte[]>("c", "DefaultUserProfile", _db1_data);
+                            tran.Insert<string, byte[]>("c", "DefaultUserProfile", profileBytes);
                             tran.Commit();
                         }
 

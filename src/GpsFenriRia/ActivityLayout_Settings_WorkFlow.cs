@@ -220,9 +220,9 @@ namespace GpsFenriRia
                 var responseContent = await response.Content.ReadAsByteArrayAsync();                
                 response.Dispose();
 
-                var answr = RensaRel.Serialization.ProtobufSerializer.DeserializeProtobuf<GccObjects.Net.CommonObjects.Technical.HttpCapsule>(responseContent);
+                var capsule = RensaRel.Serialization.ProtobufSerializer.DeserializeProtobuf<GccObjects.Net.CommonObjects.Technical.HttpCapsule>(responseContent);
 
-                prod = answr.Type;
+                prod = capsule.Type;
             }
             catch (Exception) { }
         }
@@ -250,14 +250,14 @@ namespace GpsFenriRia
             // duplicates.
             BluetoothDevice savedDevice = _M.Main.SERVICE.EnabledBluetoothDevices.Where(r => r.MAC.Equals(choosenElement.MAC)).FirstOrDefault();
 
-            bool SAVE = false;
+            bool changed = false;
             if (choosenElement.IsUsed)
             {
                 if (savedDevice == null)
                 {
                     _M.Main.SERVICE.EnabledBluetoothDevices.Add(choosenElement);
 
-                    SAVE = true;
+                    changed = true;
                 }
             }
             else
@@ -265,12 +265,12 @@ namespace GpsFenriRia
                 if (savedDevice != null)
                 {
                     _M.Main.SERVICE.EnabledBluetoothDevices.Remove(savedDevice);
-                    SAVE = true;
+                    changed = true;
                 }
             }
 
             // The whole list is written again, and only when it actually changed.
-            if (SAVE)
+            if (changed)
             {
                 using (Transaction tr = _M.Main.SERVICE.DBengineConfiguration.GetTransaction())
                 {
@@ -351,11 +351,11 @@ namespace GpsFenriRia
 
             // Key is the device name and value its MAC. ListViewPosition equals the row index, so
             // clicks and restored checks map back to the device.
-            var x = _M.Main.SERVICE.GetBluetoothDevices();
+            var devicesByName = _M.Main.SERVICE.GetBluetoothDevices();
             BTs.Clear();
             List<string> BTsStr = new List<string>();
             int ListViewPosition = 0;
-            foreach (KeyValuePair<string, string>  kvp in x)
+            foreach (KeyValuePair<string, string>  kvp in devicesByName)
             {
                 BTs.Add(new BluetoothDevice()
                 {
@@ -369,7 +369,7 @@ namespace GpsFenriRia
             }
 
             // When no paired device is found, a single placeholder row is shown instead.
-            if (x.Count==0)
+            if (devicesByName.Count==0)
             {
                 BTsStr.Add(_M.Main.GetRString(Resource.String.str_SeetingsWorkflow_NoBTfound));
             }
@@ -443,23 +443,23 @@ namespace GpsFenriRia
                     // Save the startup settings
                     if (rbUseAccelerometer.Checked)
                     {
-                        tr.Insert("c", "LogStartMode", 1);
+                        tr.Insert("c", "LogStartMode", (int)GpsCollectorService.eLogStartMode.MotionSensor);
                         _M.Main.SERVICE.LogStartMode = GpsCollectorService.eLogStartMode.MotionSensor;
                     }
                     else if (rbUseBluetoothPairing.Checked)
                     {
-                        tr.Insert("c", "LogStartMode", 2);
+                        tr.Insert("c", "LogStartMode", (int)GpsCollectorService.eLogStartMode.BluetoothDevices);
                         _M.Main.SERVICE.LogStartMode = GpsCollectorService.eLogStartMode.BluetoothDevices;
                         lvBluetoothList.Enabled = true;
                     }
                     else if (rbUsePowerPlugEvent.Checked)
                     {
-                        tr.Insert("c", "LogStartMode", 3);
+                        tr.Insert("c", "LogStartMode", (int)GpsCollectorService.eLogStartMode.PowerCharger);
                         _M.Main.SERVICE.LogStartMode = GpsCollectorService.eLogStartMode.PowerCharger;
                     }
                     else if (rbEachXminutes.Checked)
                     {
-                        tr.Insert("c", "LogStartMode", 4);
+                        tr.Insert("c", "LogStartMode", (int)GpsCollectorService.eLogStartMode.EachXminutes);
                         _M.Main.SERVICE.LogStartMode = GpsCollectorService.eLogStartMode.EachXminutes;
                     }
                     
@@ -489,11 +489,11 @@ namespace GpsFenriRia
 
                 // Purchase id, token and date are added to the body only when a purchase exists
                 // for prod.
-                var x = await _M.Main.GetProductPurchase(prod);
-                if (x != null)
+                var purchase = await _M.Main.GetProductPurchase(prod);
+                if (purchase != null)
                 {
                     emailIntent.PutExtra(Intent.ExtraText, MyApplication.GenerateHtml(String.Format("PID:{0}<br>TID:{1}<br>udt:{2}<br>",
-                        x.ProductId, x.PurchaseToken, x.TransactionDateUtc.ToString("dd.MM.yyyy HH:mm"))));
+                        purchase.ProductId, purchase.PurchaseToken, purchase.TransactionDateUtc.ToString("dd.MM.yyyy HH:mm"))));
                 }
                 
                 _M.Main.Activity.StartActivity(Intent.CreateChooser(emailIntent, _M.Main.GetRString(Resource.String.str_EditProfile_ContactError1)));

@@ -137,9 +137,9 @@ namespace GpsFenriRia
 			try
 			{
 				// The billing plugin must see every activity result so a pending purchase can
-				// finish. The code 1234984468 is additionally passed to the current layout.
+				// finish. VOICE_RECOGNITION_REQUEST_CODE is additionally passed to the current layout.
 				InAppBillingImplementation.HandleActivityResult(requestCode, resultCode, data);
-				if (requestCode == 1234984468)
+				if (requestCode == ActivityLayout_CreateRouteDescription.VOICE_RECOGNITION_REQUEST_CODE)
 				{
 					_M.Main.CurrentGui.OnExternalActivityResult(resultCode,data);
 				}

@@ -162,8 +162,7 @@ namespace GpsFenriRia
 		{
 			try
 			{
-				Toast Notification = Toast.MakeText(Activity, text, ToastLength.Long);
-				Notification.Show();
+				Toast.MakeText(Activity, text, ToastLength.Long).Show();
 			}
 			catch (Exception e)
 			{
@@ -174,8 +173,7 @@ namespace GpsFenriRia
 		{
 			try
 			{
-				Toast Notification = Toast.MakeText(Activity, text, ToastLength.Short);
-				Notification.Show();
+				Toast.MakeText(Activity, text, ToastLength.Short).Show();
 			}
 			catch (Exception e)
 			{
@@ -194,16 +192,16 @@ namespace GpsFenriRia
 
         public bool IsDeviceConnectedToPower()
         {
-            ePowerChargerState earlyState = GetPowerChargerState();
+            ePowerChargerState state = GetPowerChargerState();
 
-           if (earlyState == ePowerChargerState.AC || earlyState == ePowerChargerState.USB)
+           if (state == ePowerChargerState.AC || state == ePowerChargerState.USB)
              return true;
            return false;
         }
 
         public ePowerChargerState GetPowerChargerState()
         {
-            ePowerChargerState earlyState = ePowerChargerState.Unknown;
+            ePowerChargerState state = ePowerChargerState.Unknown;
             try
             {
                 IntentFilter ifilter = new IntentFilter(Intent.ActionBatteryChanged);
@@ -215,17 +213,17 @@ namespace GpsFenriRia
                 // Only USB and AC count as charging. Wireless charging and a missing extra (-1)
                 // both end up as NotCharging.
                 if (chargePlug == (int)BatteryPlugged.Usb)
-                    earlyState = ePowerChargerState.USB;
+                    state = ePowerChargerState.USB;
                 else if (chargePlug == (int)BatteryPlugged.Ac)
-                    earlyState = ePowerChargerState.AC;
+                    state = ePowerChargerState.AC;
                 else
-                    earlyState = ePowerChargerState.NotCharging;
+                    state = ePowerChargerState.NotCharging;
 
             }
             catch (Exception e)
             {
             }
-            return earlyState;
+            return state;
         }
         public enum ePowerChargerState
         {
@@ -391,11 +389,11 @@ namespace GpsFenriRia
 					t.SynchronizeTables("purchases");
 					// Keys grow by one from the current maximum: an empty table starts at 1, and a
 					// max of 7 gives 8. Keys of rows already sent and removed can be reused.
-					DBreeze.DataTypes.Row<long, Byte[]> state_w_max = t.Max<long, Byte[]>("purchases");
+					DBreeze.DataTypes.Row<long, Byte[]> maxRow = t.Max<long, Byte[]>("purchases");
 
-					if (state_w_max.Exists)
+					if (maxRow.Exists)
 					{
-						transactionNum = state_w_max.Key;
+						transactionNum = maxRow.Key;
 					}
 					transactionNum++;
 
@@ -470,13 +468,13 @@ namespace GpsFenriRia
 				if (req.HttpRequest == null)
 					return false;
 
-				GccObjects.Net.CommonObjects.Technical.HttpCapsule ht = new GccObjects.Net.CommonObjects.Technical.HttpCapsule();
+				GccObjects.Net.CommonObjects.Technical.HttpCapsule capsule = new GccObjects.Net.CommonObjects.Technical.HttpCapsule();
 				// The server picks the deserializer from this type name, so the name must match
 				// the Purchase class exactly.
-				ht.Type = "GccObjects.Net.CustomersCluster.GM_MobileCustomerCluster.Purchase";
-				ht.Body = serializedPurchase;
+				capsule.Type = "GccObjects.Net.CustomersCluster.GM_MobileCustomerCluster.Purchase";
+				capsule.Body = serializedPurchase;
 
-				req.HttpRequest.Content = new System.Net.Http.ByteArrayContent((ProtobufSerializer.SerializeProtobuf(ht)));
+				req.HttpRequest.Content = new System.Net.Http.ByteArrayContent(ProtobufSerializer.SerializeProtobuf(capsule));
 				var resp = await httpClient.SendAsync(req.HttpRequest);
 				req.HttpRequest.Dispose();
 
@@ -492,10 +490,10 @@ namespace GpsFenriRia
 				Byte[] res = await resp.Content.ReadAsByteArrayAsync();
 				resp.Dispose();
 
-				var rt = ProtobufSerializer.DeserializeProtobuf<GccObjects.Net.CommonObjects.Technical.HttpCapsule>(res);
+				var respCapsule = ProtobufSerializer.DeserializeProtobuf<GccObjects.Net.CommonObjects.Technical.HttpCapsule>(res);
 				// Only a reply capsule whose Type is "OK" counts as accepted. Any other reply
 				// leaves the row in the database.
-				if (rt.Type == "OK")
+				if (respCapsule.Type == "OK")
 					return true;
 			}
 			catch (Exception e)

@@ -6,13 +6,13 @@ using ProtoBuf;
 
 namespace RensaRel.Serialization {
     public static class ProtobufSerializer {
-        public static object DeserializeProtobuf(this byte[] data, Type T)
+        public static object DeserializeProtobuf(this byte[] data, Type type)
         {
             object value = null;
             using (MemoryStream memory = new MemoryStream(data)) {
                 // This version works from a runtime Type for callers that have no generic
                 // parameter. Errors from the parse are not caught and reach the caller.
-                value = (ProtoBuf.Serializer.NonGeneric.Deserialize(T, memory));
+                value = ProtoBuf.Serializer.NonGeneric.Deserialize(type, memory);
                 memory.Close();
             }
             return value;
@@ -40,7 +40,6 @@ namespace RensaRel.Serialization {
         public static bool TryDeserializeProtobuf<T>(this byte[] data, out T result )
         {
             bool success = true;
-            T value = default(T);
             // result is set before the parse so it holds default(T) on every failure path. On
             // success it holds the parsed value.
             result = default(T);
@@ -48,8 +47,7 @@ namespace RensaRel.Serialization {
             {
                 try
                 {
-                    value = ProtoBuf.Serializer.Deserialize<T>(memory);
-                    result = value;
+                    result = ProtoBuf.Serializer.Deserialize<T>(memory);
                 }
                 catch
                 {
