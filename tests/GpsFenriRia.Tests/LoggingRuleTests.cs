@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GpsFenriRia.Tests
 {
-    // The rules of jobs 13 and 14 on a GpsCollectorService built in the test process: the location
+    // The logging and upload rules on a GpsCollectorService built in the test process: the location
     // filter, the row-key shift, the upload batch and the server's error answers.
     [Collection("AppStatics")]
     public class LoggingRuleTests : IDisposable

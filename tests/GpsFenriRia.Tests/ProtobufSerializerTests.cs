@@ -3,7 +3,7 @@ using Xunit;
 
 namespace GpsFenriRia.Tests
 {
-    // Job 18: the app's own protobuf helper.
+    // The app's own protobuf helper.
     public class ProtobufSerializerTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GpsFenriRia.Tests
 {
-    // Job 17: purchases. The store answers paid only after this test's own call, so the paid run is
+    // Purchases. The store answers paid only after this test's own call, so the paid run is
     // on a device in this process, with the app loaded afresh (its statics allow one start).
     [Collection("AppStatics")]
     public class PurchaseTests

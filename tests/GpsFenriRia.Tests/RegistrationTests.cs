@@ -7,11 +7,11 @@ using Xunit;
 
 namespace GpsFenriRia.Tests
 {
-    // Jobs 3, 4, 5 and 6: registration choice, new customer, existing customer, forgotten password,
+    // Registration choice, new customer, existing customer, forgotten password,
     // through the device as the start command runs it.
     public class RegistrationTests
     {
-        /// <summary>Registers an account through a device of its own (the setup of jobs 5 and 6).</summary>
+        /// <summary>Registers an account through a device of its own (the setup of the sign-in and forgotten-password tests).</summary>
         static void Register(Server server, string email, string plate)
         {
             using var device = Device.Start(server);
@@ -26,7 +26,7 @@ namespace GpsFenriRia.Tests
         };
 
         [Fact]
-        public void Job3_ChoiceOpensBothFormsAndBackReturnsToIt()
+        public void ChoiceOpensBothFormsAndBackReturnsToIt()
         {
             using var device = Device.Start(null);
             device.Do("grant");
@@ -44,7 +44,7 @@ namespace GpsFenriRia.Tests
         }
 
         [Fact]
-        public void Job4_NewCustomerRegistersKeepsTheFormAndStartsWithTheProfile()
+        public void NewCustomerRegistersKeepsTheFormAndStartsWithTheProfile()
         {
             using var server = Server.Start("--company ABCD1234EFGH");
             string data;
@@ -79,7 +79,7 @@ namespace GpsFenriRia.Tests
         }
 
         [Fact]
-        public void Job5_ExistingCustomerSignsInAndKeepsTheProfile()
+        public void ExistingCustomerSignsInAndKeepsTheProfile()
         {
             using var server = Server.Start();
             Register(server, "eva@example.com", "B-EV 5");
@@ -104,7 +104,7 @@ namespace GpsFenriRia.Tests
         }
 
         [Fact]
-        public void Job6_ForgottenPasswordGivesANewPasswordThatSignsIn()
+        public void ForgottenPasswordGivesANewPasswordThatSignsIn()
         {
             using var server = Server.Start();
             Register(server, "ida@example.com", "B-ID 6");

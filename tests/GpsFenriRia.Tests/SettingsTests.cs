@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GpsFenriRia.Tests
 {
-    // Jobs 10, 11 and 12: settings, password reset and profile removal, run on the device as the
+    // Settings, password reset and profile removal, run on the device as the
     // start command does.
     public class SettingsTests
     {

@@ -14,7 +14,7 @@ using Log = GpsFenriRia.GpsCollectorService.eLogMode;
 
 namespace GpsFenriRia.Tests
 {
-    // Job 15: start modes run by the 30 s alarm, and stopping GPS again.
+    // Start modes run by the 30 s alarm, and stopping GPS again.
     public class StartModeJobTest
     {
         [Fact]
@@ -89,7 +89,7 @@ namespace GpsFenriRia.Tests
         }
     }
 
-    // The rules job 15 rests on, on a GpsCollectorService built in this process over a stand-in
+    // The rules the start modes rest on, on a GpsCollectorService built in this process over a stand-in
     // device (no activity or screen): MotionDetector, CheckGpsAcquisition, RaiseMotionCheckAlarm.
     [Collection("AppStatics")]
     public class StartModeRuleTests : IDisposable

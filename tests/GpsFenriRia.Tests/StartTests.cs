@@ -2,7 +2,7 @@ using Xunit;
 
 namespace GpsFenriRia.Tests
 {
-    // Jobs 1, 2 and 16: the app started on the device as the start command does.
+    // The app started on the device as the start command does.
     public class StartTests
     {
         [Fact]

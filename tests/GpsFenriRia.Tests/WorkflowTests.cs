@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GpsFenriRia.Tests
 {
-    // Jobs 7, 8, 9, 13 and 14: the workflow, geo area, route description, logging and upload, each
+    // The workflow, geo area, route description, logging and upload, each
     // run on the device with a profile registered as a new customer.
     public class WorkflowTests
     {
